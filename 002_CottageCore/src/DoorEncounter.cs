@@ -142,8 +142,8 @@ namespace Cottage.Core
         /// </summary>
         public bool Decide(Decision d)
         {
-            // Only while Knocking or AtDoor. NotYet is ignored and returns false.
-            if (!CanInteract || d == Decision.NotYet) return false;
+            // Only while Knocking or AtDoor. None is ignored and returns false.
+            if (!CanInteract || d == Decision.None) return false;
             if (d == Decision.Refuse && !Visitor.IsHuman && Visitor.PushSeconds > 0f)
             {
                 // Decision is stored now so that the later Resolve keeps Refuse. Outcome stays

@@ -211,8 +211,8 @@ namespace Cottage.Core {
             Sanity.Company = Guest != null;
             // Darkness is blamed on the missing matches first, then on the empty lamp, and
             // otherwise on the dark itself.
-            Sanity.DarkCause = Supplies.Matches <= 0 ? SanityCause.Matches
-                             : Supplies.KeroseneSeconds <= 0f ? SanityCause.Kerosene
+            Sanity.DarkCause = Supplies.Matches <= 0 ? SanityCause.DarkNoMatches
+                             : Supplies.KeroseneSeconds <= 0f ? SanityCause.DarkNoKerosene
                              : SanityCause.Dark;
             Sanity.Tick(dt,
                 anyLight: Light.AnyLight || Heat.Burning,

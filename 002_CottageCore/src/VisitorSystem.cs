@@ -43,24 +43,6 @@ namespace Cottage.Core
         Silent,
     }
 
-    public enum EncounterPhase
-    {
-        Approaching,
-        Silence,
-        Knocking,
-        AtDoor,
-        Pushing,
-        Resolved,
-    }
-
-    public enum RuleKind
-    {
-        None,
-        DarkHour,
-        QuietHour,
-        KeepLight,
-    }
-
     public enum SanityCause
     {
         Night,
