@@ -281,7 +281,7 @@ namespace Cottage
 
             if (!string.IsNullOrEmpty(e.Caption)) Subtitles.Sound(e.Caption, 3f);
             // Sanity and body effects come only from events with nonzero values.
-            if (e.Shock > 0f) s.Sanity.Shock(e.Shock, SanityCause.AmbientSound);
+            if (e.Shock > 0f) s.Sanity.Shock(e.Shock, SanityCause.HouseNoise);
             if (e.Spike > 0f) BodyEffects.Spike(e.Spike);
             // Only tier 1 and above go into the journal.
             if (e.Tier >= 1) GameJournal.Note($"Dům: {e.Id} ({room ?? e.Spot.ToString()}).");

@@ -52,7 +52,7 @@ namespace Cottage
             Sfx.PlayAt("creak3", transform.position, 0.7f, 1.3f, 14f, 0f);
             WoodStoreInteractable.StartCarry(Logs);
             Subtitles.Show(Line, 5f);
-            if (Cost > 0) Night.State.Sanity.Shock(Cost, SanityCause.HeatMissed);
+            if (Cost > 0) Night.State.Sanity.Shock(Cost, SanityCause.Past);
             GameJournal.Note("Rozbil na dříví: " + name);
         }
 

@@ -182,13 +182,13 @@ namespace Cottage
                     dream = "Something sits on your chest. You can't lift a finger. In the corner, somebody whispers your name.";
                     Sfx.Play2D(Sfx.Pick("heartbeat_fast_rec", "heartbeat_fast"), 0.8f, 0.9f);
                     Sfx.Play2D(Sfx.Pick("breath_rec", "breath_cold"), 0.6f, 0.7f);
-                    Night.State.Sanity.Shock(0.1f, SanityCause.Dream);
+                    Night.State.Sanity.Shock(0.1f, SanityCause.Sleep);
                     yield return new WaitForSeconds(4.5f);
                 }
                 else
                 {
                     AudioDirector.CircleTheHouse();
-                    Night.State.Sanity.Shock(0.03f, SanityCause.Dream);
+                    Night.State.Sanity.Shock(0.03f, SanityCause.Sleep);
                     yield return new WaitForSeconds(3f);
                 }
             }
@@ -279,7 +279,7 @@ namespace Cottage
                 {
                     bed.Rumple();
                 }
-                state.Sanity.Shock(0.06f, SanityCause.Dream);
+                state.Sanity.Shock(0.06f, SanityCause.Sleep);
                 t = 0f;
                 while (t < 1.2f)
                 {

@@ -154,8 +154,8 @@ namespace Cottage
             {
                 if (s.Current != null)
                 {
-                    target = s.Current.Phase == EncounterPhase.Knock ? 0.4f :
-                             s.Current.Phase == EncounterPhase.Steps ? 0.6f : 0.75f;
+                    target = s.Current.Phase == EncounterPhase.Knocking ? 0.4f :
+                             s.Current.Phase == EncounterPhase.Approaching ? 0.6f : 0.75f;
                 }
                 if (s.ActiveCall != null)
                 {

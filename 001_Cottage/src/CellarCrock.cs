@@ -107,7 +107,7 @@ namespace Cottage
             }
             yield return new WaitForSeconds(1.6f);
             Subtitles.Show("A whisper through the boards – your own voice, small: \"Granny? Granny, let me in.\"", 6);
-            s.Sanity.Shock(0.08f, SanityCause.WindowKnock);
+            s.Sanity.Shock(0.08f, SanityCause.CellarHatch);
             BodyEffects.Spike(0.4f);
             yield return new WaitForSeconds(8f);
             Sfx.PlayAt(Sfx.Variant("step_snow_", 5), wp + Vector3.up * 0.4f, 0.35f, 0.9f, 20f);

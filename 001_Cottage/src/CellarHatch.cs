@@ -186,7 +186,7 @@ namespace Cottage
                 if (!Open) yield break;
             }
             steps = null;
-            s.Sanity.Shock(0.25f, SanityCause.CellarSteps);
+            s.Sanity.Shock(0.25f, SanityCause.CellarHatch);
             s.Light.Extinguish();
             // float.MaxValue so the fire is fully smothered whatever its state.
             s.Heat.Smother(float.MaxValue);

@@ -76,7 +76,7 @@ namespace Cottage
             var at = Door != null ? Door.position : transform.position;
             Sfx.PlayAt("metalLatch", at, 0.7f, 0.75f, 20f);
             Sfx.PlayAt(Sfx.Variant("knock_medium_", 5), at, 0.35f, 0.6f, 20f, 1500f);
-            n.State.Sanity.Shock(0.02f, SanityCause.Knock);
+            n.State.Sanity.Shock(0.02f, SanityCause.Chalk);
             BodyEffects.Spike(0.35f);
             BedInteractable.Startle();
             Rattles++;

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Cottage.Core;
 using UnityEngine;
 
 namespace Cottage
@@ -121,10 +122,10 @@ namespace Cottage
             // Tonight's little neglects.
             st.Sanity.ClearNeglect();
             foreach (var m in mirrors)
-                if (m != null && !m.Covered) st.Sanity.AddNeglect(SanityCause.MirrorUncovered, MirrorDrain);
-            if (st.Clock.Halted) st.Sanity.AddNeglect(SanityCause.ClockHalted, ClockDrain);
-            if (bed != null && bed.Rumpled) st.Sanity.AddNeglect(SanityCause.BedRumpled, BedDrain);
-            if (chalk != null && chalk.Faded) st.Sanity.AddNeglect(SanityCause.ChalkFaded, ChalkDrain);
+                if (m != null && !m.Covered) st.Sanity.AddNeglect(SanityCause.Mirror, MirrorDrain);
+            if (st.Clock.Halted) st.Sanity.AddNeglect(SanityCause.Clock, ClockDrain);
+            if (bed != null && bed.Rumpled) st.Sanity.AddNeglect(SanityCause.Bed, BedDrain);
+            if (chalk != null && chalk.Faded) st.Sanity.AddNeglect(SanityCause.Chalk, ChalkDrain);
             if (fum != null && fum.Missed && !fum.Done)
                 st.Sanity.AddNeglect(SanityCause.Unsmoked, UnsmokedDrain);
         }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Cottage.Core;
 using UnityEngine;
 
 namespace Cottage
@@ -128,7 +129,7 @@ namespace Cottage
                 Notebook.AddLetter(Loc.T(Memory)); // what you read while carrying it becomes a page
                 var st = Night.State;
                 if (FindMatches > 0) { st.Supplies.Matches += FindMatches; FindMatches = 0; }
-                if (Grief > 0f) st.Sanity.Shock(Grief, SanityCause.Grief);
+                if (Grief > 0f) st.Sanity.Shock(Grief, SanityCause.Past);
             }
             else Subtitles.Show(Loc.T("Back into the crate with it."), 3f);
             GameJournal.Note("Vzal do ruky: " + name);

@@ -1,3 +1,4 @@
+using Cottage.Core;
 using UnityEngine;
 
 namespace Cottage

@@ -69,7 +69,7 @@ namespace Cottage
             if (p != null) p.DiaryPages = have + 1;
             Notebook.AddLetter(Loc.T(Pages[have]));
             Subtitles.ShowRaw(Loc.T(Pages[have]), 10f);
-            Night.State.Sanity.Shock(0.04f, SanityCause.Interruption);
+            Night.State.Sanity.Shock(0.04f, SanityCause.Past);
             GameJournal.Note($"Babiččin deník, strana {have + 1}.");
         }
     }

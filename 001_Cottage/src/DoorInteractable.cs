@@ -164,7 +164,7 @@ namespace Cottage
         {
             var enc = Encounter;
             if (enc == null || !enc.CanInteract || string.IsNullOrWhiteSpace(text))
-                return SpeechKind.None;
+                return SpeechKind.Nothing;
             text = text.Trim();
             var s = Night.State;
 
@@ -186,12 +186,12 @@ namespace Cottage
             {
                 case SpeechKind.Question:
                 {
-                    // A repeated question changes nothing and reports None. The cards hide it
+                    // A repeated question changes nothing and reports Nothing. The cards hide it
                     // instead.
                     if (enc.HasAsked(m.QuestionId))
                     {
                         Subtitles.ShowRaw(echo + Loc.T("You asked that already. Nothing new comes back."), 5f);
-                        return SpeechKind.None;
+                        return SpeechKind.Nothing;
                     }
                     Ask(byText[m.QuestionId], text);
                     return SpeechKind.Question;
@@ -199,20 +199,20 @@ namespace Cottage
                 case SpeechKind.Refuse:
                     Decide(Decision.Refuse);
                     return SpeechKind.Refuse;
-                case SpeechKind.PlaceGift:
+                case SpeechKind.Gift:
                     // The cards drop the gift option when supplies run out. Typed words can still
                     // ask for it, hence this check.
                     if (!s.Supplies.HasGift)
                     {
                         Subtitles.ShowRaw(echo + Loc.T("But there is no bread and salt left to put on the threshold."), 5f);
-                        return SpeechKind.None;
+                        return SpeechKind.Nothing;
                     }
-                    Decide(Decision.PlaceGift);
-                    return SpeechKind.PlaceGift;
+                    Decide(Decision.Gift);
+                    return SpeechKind.Gift;
                 default:
                 {
                     Subtitles.ShowRaw(echo + Loc.T("Silence behind the door."), 5f);
-                    return SpeechKind.None;
+                    return SpeechKind.Nothing;
                 }
             }
         }
@@ -315,9 +315,9 @@ namespace Cottage
                 // Otevřené dveře se samy zabouchnou, když si jich návštěva nevšimla, nebo po 20 s.
                 if (heldOpen && !PlayerOut)
                 {
-                    // Despite the name, this fires only while the visitor is in the NotNoticed
+                    // Despite the name, this fires only while the visitor is in the Approaching
                     // phase.
-                    bool graceOver = enc != null && enc.Phase == EncounterPhase.NotNoticed;
+                    bool graceOver = enc != null && enc.Phase == EncounterPhase.Approaching;
                     // The 20 s run from heldOpenSince, which every way of opening resets.
                     if (graceOver || Time.time - heldOpenSince > 20f) Shut(true);
                 }
@@ -419,7 +419,7 @@ namespace Cottage
             // Opening for a guest is not "by hand".
             if (d == Decision.Open) { heldOpen = true; heldOpenSince = Time.time; OpenedByHand = false; }
             if (d == Decision.Refuse) Subtitles.Show("You shout: \"Go away! I'm not opening.\"", 3f);
-            if (d == Decision.PlaceGift) Subtitles.Show("You put bread and salt on the threshold.", 3f);
+            if (d == Decision.Gift) Subtitles.Show("You put bread and salt on the threshold.", 3f);
             Leave();
         }
 
@@ -452,7 +452,7 @@ namespace Cottage
             if (s.Supplies.HasGift)
             {
                 cardTexts.Add(Loc.F("Leave bread and salt on the threshold ({0}/{1})", s.Supplies.Bread, s.Supplies.Salt));
-                cardActions.Add(() => Decide(Decision.PlaceGift));
+                cardActions.Add(() => Decide(Decision.Gift));
             }
         }
 

@@ -347,8 +347,8 @@ namespace Cottage
             // The last night's summary waits until its ending has been decided.
             bool epilogue = summary && LastNight;
             // The ending is decided in DrawSummary, from OnGUI. Until that has run and replaced
-            // Continues, confirm must not act on a summary that has no ending yet.
-            if (epilogue && ending == Ending.Continues) return;
+            // None, confirm must not act on a summary that has no ending yet.
+            if (epilogue && ending == Ending.None) return;
             if (summary)
             {
                 // Up and down move on the stacked sheets; left and right still do on the rows.
@@ -608,9 +608,9 @@ namespace Cottage
             bool lastNight = LastNight;
             if (lastNight)
             {
-                // This runs only once, while ending is still Continues. It records the last night,
+                // This runs only once, while ending is still None. It records the last night,
                 // picks the ending and resets the save, so the next launch starts a new campaign.
-                if (ending == Ending.Continues)
+                if (ending == Ending.None)
                 {
                     var set = Progress;
                     set.Record(night, r);
@@ -659,54 +659,54 @@ namespace Cottage
             // to the generic lines below.
             switch (e.VisitorId)
             {
-                case "rudolf" when e.Outcome == Outcome.Helped:
+                case "rudolf" when e.Outcome == Outcome.BroughtWood:
                     return Loc.T("Rudolf's prints lead back to the village. An armful of split logs lies by the door.");
-                case "rudolf" when e.Outcome == Outcome.TurnedAway:
+                case "rudolf" when e.Outcome == Outcome.WentHome:
                     return Loc.T("Heavy boot prints lead back down to the village.");
-                case "tomas" when e.Outcome == Outcome.Befriended:
+                case "tomas" when e.Outcome == Outcome.Helped:
                     return Loc.T("Tomáš's tracks lead down to the valley. He left a box of matches and a note: \"Thank you.\"");
-                case "tomas" when e.Outcome == Outcome.TurnedAway:
+                case "tomas" when e.Outcome == Outcome.WentHome:
                     return Loc.T("The tourist's tracks lead back down to the valley.");
-                case "pepik" when e.Outcome == Outcome.Helped:
+                case "pepik" when e.Outcome == Outcome.BroughtWood:
                     return Loc.T("Small boot prints lead back down to the village. A crust of bread lies dropped in the snow.");
-                case "pepik" when e.Outcome == Outcome.TurnedAway:
+                case "pepik" when e.Outcome == Outcome.WentHome:
                     return Loc.T("Small boot prints come up to the door, stand there a long time, and go back.");
-                case "lojza" when e.Outcome == Outcome.TurnedAway:
+                case "lojza" when e.Outcome == Outcome.WentHome:
                     return Loc.T("The postman's prints go back down. In the snow by the gate, an envelope with grandmother's handwriting, soaked through.");
-                case "lojza" when e.Outcome == Outcome.Helped:
+                case "lojza" when e.Outcome == Outcome.BroughtWood:
                     return Loc.T("The postman's prints lead back to the road.");
-                case "karel" when e.Outcome == Outcome.Befriended:
+                case "karel" when e.Outcome == Outcome.Helped:
                     return Loc.T("Karel leaves at first light. His tracks lead up the ridge, to the bog.");
-                case "karel" when e.Outcome == Outcome.TurnedAway:
+                case "karel" when e.Outcome == Outcome.WentHome:
                     return Loc.T("Heavy boots and a ski pole mark lead back down to the road.");
-                case "vasek_brok" when e.Outcome == Outcome.Befriended:
+                case "vasek_brok" when e.Outcome == Outcome.Helped:
                     return Loc.T("Vašek's tracks lead home. Halfway down they meet a dog's.");
-                case "vasek_brok" when e.Outcome == Outcome.TurnedAway:
+                case "vasek_brok" when e.Outcome == Outcome.WentHome:
                     return Loc.T("Vašek's tracks wander along the edge of the forest, calling for a dog that isn't there.");
             }
             // Checked before the generic outcomes, so it replaces them for every outcome except
-            // DidNothing.
-            if (e.Tracks == Tracks.SmallBare && !e.WasHuman && e.Outcome != Outcome.DidNothing)
+            // Harmed.
+            if (e.Tracks == Tracks.Barefoot && !e.WasHuman && e.Outcome != Outcome.Harmed)
                 return Loc.T("Small bare footprints come up to the threshold. They don't lead anywhere else.");
             switch (e.Outcome)
             {
-                case Outcome.Taken:
+                case Outcome.Froze:
                     return Loc.T("By the fence lies a man curled up in the snow. He is not moving.");
-                case Outcome.DidNothing:
+                case Outcome.Harmed:
                     return Loc.T("Footprints lead to the threshold. None lead away.");
-                case Outcome.DrovOff:
+                case Outcome.Circled:
                     return Loc.T("Footprints circle the house. They start and end in the middle of the field.");
-                case Outcome.Ignored:
+                case Outcome.Left:
                     return Loc.T("Footprints come to the door and stop. Beyond the threshold, the snow is untouched.");
-                case Outcome.Barred:
+                case Outcome.Repelled:
                     return Loc.T("Footprints lead to the threshold and stop at the scattered salt. Then they back away into the field.");
-                case Outcome.Ate:
+                case Outcome.Appeased:
                     return Loc.T("The bread on the threshold is gone. The footprints end in the middle of the field.");
-                case Outcome.TurnedAway:
+                case Outcome.WentHome:
                     return Loc.T("Familiar boot prints lead back down to Vašek's house.");
-                case Outcome.Helped:
+                case Outcome.BroughtWood:
                     return Loc.T("Vašek's boot prints lead home. There is a fresh stack of wood by the door.");
-                case Outcome.Befriended:
+                case Outcome.Helped:
                     return Loc.T("The stranger's tracks come out of the forest. In the morning he walks down to the valley.");
                 default:
                     // An unlisted outcome yields an empty line.

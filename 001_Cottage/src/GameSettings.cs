@@ -102,7 +102,7 @@ namespace Cottage
         /// being displayed. Display modes are only touched in a running player build, not in the Editor or
         /// in batch mode.
         /// </summary>
-        public static void Apply(bool display)
+        public static void Apply(bool display = false)
         {
             // The saved volume is not clamped, only the value given to the engine.
             AudioListener.volume = Mathf.Clamp01(MasterVolume);

@@ -122,7 +122,7 @@ namespace Cottage
             if (hooked != nr.State)
             {
                 hooked = nr.State;
-                hooked.VisitResolved += e => { if (e.Outcome == Outcome.Invited) Arrive(e.Visitor); };
+                hooked.VisitResolved += e => { if (e.Outcome == Outcome.Helped) Arrive(e.Visitor); };
             }
             // Za dnem ho nechceme vidět ani slyšet – zůstane jeho poslední pozice.
             var gf = GameFlow.Instance;

@@ -170,7 +170,7 @@ namespace Cottage
             Subtitles.Sound("Tapping on glass", 3);
             // The State is read after the taps because the night may have ended meanwhile.
             var ns = NightRunner.Instance != null ? NightRunner.Instance.State : null;
-            if (ns != null) ns.Sanity.Shock(0.04f, SanityCause.WindowKnock);
+            if (ns != null) ns.Sanity.Shock(0.04f, SanityCause.Gust);
             BodyEffects.Spike(0.45f);      // poplach v srdci, i z druhé místnosti
             BedInteractable.Startle();
             GameJournal.Note("Klepání na okno.");

@@ -132,7 +132,7 @@ namespace Cottage
             if (State == Status.Open) return;
             State = Status.Open;
             var ns = Interactable.Night != null ? Interactable.Night.State : null;
-            if (ns != null) { ns.Heat.OpenWindows++; ns.Sanity.Shock(0.07f, SanityCause.WindowBurst); }
+            if (ns != null) { ns.Heat.OpenWindows++; ns.Sanity.Shock(0.07f, SanityCause.Gust); }
             if (Glass != null) Glass.enabled = false;
             if (Swing != null)
             {

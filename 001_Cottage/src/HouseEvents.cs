@@ -221,7 +221,7 @@ namespace Cottage
                         voiceDone = true;
                         Sfx.PlayAt("hejkal_jan", Radio.position, 0.5f, 0.8f, 20f, 1400f);
                         Subtitles.Directional("A voice in the static. It says your name", Radio.position, 4f);
-                        s.Sanity.Shock(0.02f, SanityCause.Hejkal);
+                        s.Sanity.Shock(0.02f, SanityCause.Unseen);
                         BodyEffects.Spike(0.4f);
                     }
                     if (t > 80f)
@@ -317,7 +317,7 @@ namespace Cottage
             {
                 Ignored++;
                 // Nights 0–1 bite at half strength: 0.03 instead of 0.06.
-                if (s != null) s.Sanity.Shock(s.Config.Night <= 1 ? Bite * 0.5f : Bite, SanityCause.Hejkal);
+                if (s != null) s.Sanity.Shock(s.Config.Night <= 1 ? Bite * 0.5f : Bite, SanityCause.Unseen);
                 BodyEffects.Spike(0.5f);
                 GameJournal.Note("Událost nechána být: " + kind);
             }

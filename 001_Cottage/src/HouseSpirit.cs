@@ -101,7 +101,7 @@ namespace Cottage
                     var at = KitchenPoint != null ? KitchenPoint.position : transform.position;
                     Sfx.PlayAt(Sfx.Variant("log_thud_", 5), at, 0.6f, 1.7f, 18f);
                     Sfx.PlayAt("metalLatch", at + Vector3.right * 0.2f, 0.5f, 1.9f, 18f);
-                    s.Sanity.Shock(0.03f, SanityCause.House);
+                    s.Sanity.Shock(0.03f, SanityCause.Spirit);
                     BodyEffects.Spike(0.3f);
                     BedInteractable.Startle();
                     Clatters++;

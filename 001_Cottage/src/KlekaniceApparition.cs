@@ -1,4 +1,5 @@
 using System.Collections;
+using Cottage.Core;
 using UnityEngine;
 
 namespace Cottage

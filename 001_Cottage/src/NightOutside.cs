@@ -211,7 +211,7 @@ namespace Cottage
                     if (now > nextBite)
                     {
                         nextBite = now + 2.5f;
-                        s.Sanity.Shock(BehindShock, SanityCause.OutsideCaught);
+                        s.Sanity.Shock(BehindShock, SanityCause.Outdoors);
                         BodyEffects.Spike(0.8f);
                     }
                     break;
@@ -258,7 +258,7 @@ namespace Cottage
             Danger = Stage.Caught;
             int dropped = WoodStoreInteractable.DropCarried();
             LogsLost += dropped;
-            s.Sanity.Shock(CaughtShock, SanityCause.OutsideCaught);
+            s.Sanity.Shock(CaughtShock, SanityCause.Outdoors);
             s.Heat.ChillBody(0.08f);
             BodyEffects.Spike(1f);
             Sfx.PlayAt(Sfx.Variant("log_thud_", 5), player.position, 0.8f, 0.9f, 15f);
@@ -278,7 +278,7 @@ namespace Cottage
             int dropped = WoodStoreInteractable.DropCarried();
             LogsLost += dropped;
             // A human visitor costs 0.04 sanity, anything else 0.18.
-            s.Sanity.Shock(e.Visitor.IsHuman ? 0.04f : 0.18f, SanityCause.OutsideCaught);
+            s.Sanity.Shock(e.Visitor.IsHuman ? 0.04f : 0.18f, SanityCause.Outdoors);
             BodyEffects.Spike(1f);
             if (InsideSpot != null) Place(player, InsideSpot.position, InsideSpot.rotation);
             else Place(player, House.TransformPoint(new Vector3(DoorX, 0f, 1.3f)));

@@ -101,11 +101,11 @@ namespace Cottage
         {
             switch (Rule.Kind)
             {
-                case RuleKind.DarkAtWindow:
+                case RuleKind.DarkHour:
                     return s.LightVisibleOutside;
-                case RuleKind.LightsOut:
+                case RuleKind.KeepLight:
                     return !s.Light.AnyLight;
-                case RuleKind.StayInBed:
+                case RuleKind.QuietHour:
                     if (player == null || BedInteractable.Asleep) return false;
                     // The controller is looked up once and then reused, which assumes the same
                     // player object all night.
@@ -119,7 +119,7 @@ namespace Cottage
 
         private void Strike(NightState s, Transform player)
         {
-            s.Sanity.Shock(StrikeShock, SanityCause.RuleBroken);
+            s.Sanity.Shock(StrikeShock, SanityCause.BrokenRule);
             BodyEffects.Spike(0.7f);
             // The knock plays 1.6 m to the player's right and 1.2 m up.
             if (player != null) Sfx.PlayAt(Sfx.Variant("knock_heavy_", 5), player.position + player.right * 1.6f + Vector3.up * 1.2f, 1f, 0.65f, 20f);

@@ -96,7 +96,7 @@ namespace Cottage
                 Subtitles.Sound("The wind dies down. Footsteps in the snow, coming closer", 6f);
                 // Subscribed per encounter, so each visit carries its own knock handler.
                 e.Knocked += style => Subtitles.Sound(
-                    style == KnockStyle.Grandma ? "Knocking: three even knocks" : "Knocking: uneven, hurried", 4f);
+                    style == KnockStyle.ExactlyThree ? "Knocking: three even knocks" : "Knocking: uneven, hurried", 4f);
             }
         }
 
@@ -107,11 +107,11 @@ namespace Cottage
                 DoorInteractable.Instance.SwingOpen(3f);
             switch (e.Outcome)
             {
-                case Outcome.FrozenStranger:
-                    State.Sanity.Shock(0.12f, SanityCause.DreadFulfilled);
+                case Outcome.Froze:
+                    State.Sanity.Shock(0.12f, SanityCause.AtDoor);
                     break;
-                case Outcome.Intruder:
-                    State.Sanity.Shock(0.25f, SanityCause.AmbushFailed);
+                case Outcome.Harmed:
+                    State.Sanity.Shock(0.25f, SanityCause.LetIn);
                     // The uninvited rummages through the crate.
                     var progress = GameFlow.Instance != null ? GameFlow.Instance.Progress : null;
                     // A worked example with no progress (seed 1), night 3 and hour 22.5 gives 1 +
@@ -125,13 +125,13 @@ namespace Cottage
                     if (rummaged > 0)
                         Subtitles.Show("Something crashes in the hall. Her crate lies on its side, empty.", 6f);
                     break;
-                case Outcome.GrandmasFriendCalmed:
-                    State.Sanity.Shock(0.06f, SanityCause.DreadFulfilled);
+                case Outcome.Appeased:
+                    State.Sanity.Shock(0.06f, SanityCause.AtDoor);
                     break;
-                case Outcome.HostBargain:
+                case Outcome.BroughtWood:
                     Subtitles.Show("Vašek puts logs by the stove.", 5f);
                     break;
-                case Outcome.ExorcistNotShown:
+                case Outcome.Helped:
                     Subtitles.Show("The stranger warms his hands by the stove.", 5f);
                     break;
             }

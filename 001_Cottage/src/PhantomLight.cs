@@ -151,7 +151,7 @@ namespace Cottage
 
             var state = NightRunner.Instance != null ? NightRunner.Instance.State : null;
             if (state != null)
-                state.Sanity.Shock(0.02f, SanityCause.SenseOfPresence);
+                state.Sanity.Shock(0.02f, SanityCause.Phantoms);
             busy = false;
         }
 
@@ -217,7 +217,7 @@ namespace Cottage
 
             var state = NightRunner.Instance != null ? NightRunner.Instance.State : null;
             if (state != null)
-                state.Sanity.Shock(0.05f, SanityCause.SenseOfPresence);
+                state.Sanity.Shock(0.05f, SanityCause.Phantoms);
 
             busy = false;
         }

@@ -1,4 +1,5 @@
 using System.Collections;
+using Cottage.Core;
 using UnityEngine;
 
 namespace Cottage
@@ -102,7 +103,7 @@ namespace Cottage
                     Stares++;
                     closer += 0.35f;
                     var state = NightRunner.Instance != null ? NightRunner.Instance.State : null;
-                    if (state != null) state.Sanity.Shock(0.06f, SanityCause.StillLightStared);
+                    if (state != null) state.Sanity.Shock(0.06f, SanityCause.StillLight);
                     BodyEffects.Spike(0.4f);
                     GameJournal.Note("Díval se na bludičku – příště blíž.");
                 }

@@ -98,18 +98,18 @@ namespace Cottage
             if (!encounter && last != null && last.Resolved && leaving == null && active != null)
             {
                 var aud = AudioDirector.Instance;
-                // Only humans sent away, left watching from the porch or driven off walk away, and
-                // only if a path is available. A porch watcher lingers 2.6 s, the others 0.4 s,
+                // Only humans who went home, brought wood or froze walk away, and
+                // only if a path is available. One who brought wood lingers 2.6 s, the others 0.4 s,
                 // and the walk takes 11 s.
-                if (last.Visitor.IsHuman && (last.Outcome == Cottage.Core.Outcome.TurnedAway
-                        || last.Outcome == Cottage.Core.Outcome.WatchingFromPorch
-                        || last.Outcome == Cottage.Core.Outcome.Drove)
+                if (last.Visitor.IsHuman && (last.Outcome == Cottage.Core.Outcome.WentHome
+                        || last.Outcome == Cottage.Core.Outcome.BroughtWood
+                        || last.Outcome == Cottage.Core.Outcome.Froze)
                     && aud != null)
                 {
                     leaving = active;
                     leavePath = aud.LeavePath();
                     leaveT = 0f;
-                    leaveDelay = last.Outcome == Cottage.Core.Outcome.WatchingFromPorch ? 2.6f : 0.4f;
+                    leaveDelay = last.Outcome == Cottage.Core.Outcome.BroughtWood ? 2.6f : 0.4f;
                     leaveSeconds = 11f;
                 }
                 else active.gameObject.SetActive(false);
@@ -145,7 +145,7 @@ namespace Cottage
             }
             if (active == null || !encounter) return;
 
-            if (enc.Phase == Cottage.Core.EncounterPhase.Approach
+            if (enc.Phase == Cottage.Core.EncounterPhase.Approaching
                 && AudioDirector.CurrentApproach != null)
             {
                 // Jde po stejné cestě jako zvuk kroků.

@@ -65,7 +65,7 @@ namespace Cottage
             }
             var enc = Night.State.Current;
             // During the approach nobody is at the door yet, so nothing is reported.
-            if (enc == null || enc.Phase == Cottage.Core.EncounterPhase.Approach)
+            if (enc == null || enc.Phase == Cottage.Core.EncounterPhase.Approaching)
             {
                 Subtitles.Show("Only snow and darkness outside.", 3f);
                 return;

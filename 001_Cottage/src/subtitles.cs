@@ -25,7 +25,7 @@ namespace Cottage
         {
             // Sound captions are skipped entirely when captions are off. Show and ShowRaw always
             // display.
-            if (GameSettings.Captions == Captions.Off) return;
+            if (GameSettings.Captions == CaptionMode.Off) return;
             Add(Loc.T(englishText), seconds, true);
         }
 
