@@ -203,7 +203,7 @@ namespace Cottage
 
             switch (e.Outcome)
             {
-                case Outcome.Hearth: // three thuds at the door, then walks off slowly
+                case Outcome.BroughtWood: // three thuds at the door, then walks off slowly
                     yield return new WaitForSeconds(1.2f);
                     // Three thuds 0.35 s apart, about a second in all.
                     for (int k = 0; k < 3; k++) { Sfx.PlayAt(Sfx.Variant("log_thud_", 5), DoorOutside.position, 0.7f, 1.05f, 40f, 0f); yield return new WaitForSeconds(0.35f); }
@@ -211,28 +211,28 @@ namespace Cottage
                     yield return Walk(LeavePath(), LeaveSeconds, mufflerHz: 1500f, volume: 0.8f);
                     break;
 
-                case Outcome.BareHand: // the door opens, then the steps go off across the yard to the field
+                case Outcome.Repelled: // the door opens, then the steps go off across the yard to the field
                     Sfx.PlayAt("doorOpen_2", DoorOutside.position, 0.9f, 0.8f, 40f, 0f);
                     yield return new WaitForSeconds(2.5f);
                     var around = new List<Vector3> { DoorOutside.position, YardPoint.position, FieldPoint.position };
                     yield return Walk(around, 12f, mufflerHz: 1500f, volume: 0.7f);
                     break;
 
-                case Outcome.WallAnswer: // the latch lifts and the door opens
+                case Outcome.Harmed: // the latch lifts and the door opens
                     Sfx.PlayAt("metalLatch", DoorOutside.position, 0.8f, 1f, 40f, 0f);
                     Sfx.PlayAt("doorOpen_2", DoorOutside.position, 0.9f, 0.8f, 40f, 0f);
                     Sfx.Play2D("frost_crackle", 0.8f, 0.7f);
                     BodyEffects.Spike(1f);
                     break;
 
-                case Outcome.ThirdHour: case Outcome.StrangersRight: // walks away heavily
+                case Outcome.Froze: case Outcome.WentHome: // walks away heavily
                     Subtitles.Directional("Footsteps walk away from the door", DoorOutside.position, 5f);
-                    // ThirdHour walks away over 14 s. StrangersRight takes the usual 11 s.
-                    yield return Walk(LeavePath(), e.Outcome == Outcome.ThirdHour ? 14f : LeaveSeconds,
+                    // Froze walks away over 14 s. WentHome takes the usual 11 s.
+                    yield return Walk(LeavePath(), e.Outcome == Outcome.Froze ? 14f : LeaveSeconds,
                         mufflerHz: 1500f, volume: 0.8f);
                     break;
 
-                case Outcome.WindShifted: // they go around the house while you watch the door
+                case Outcome.Circled: // they go around the house while you watch the door
                     var orbit = CirclePath();
                     // orbit[4] lies 3/16 of the way round the ellipse and orbit[11] 10/16. The
                     // second caption comes at 13 s, halfway through the 26 s walk.
@@ -251,10 +251,10 @@ namespace Cottage
         public List<Vector3> ApproachPath(VisitorDef v)
         {
             // Non-humans always count as on the track.
-            bool onTheTrack = !v.IsHuman || v.Tracks == Tracks.Both || v.Tracks == Tracks.Footprints;
-            // Tracks.Nothing is tested first. Without a ForestPoint it falls through: a human
+            bool onTheTrack = !v.IsHuman || v.Tracks == Tracks.EndInField || v.Tracks == Tracks.Barefoot;
+            // Tracks.FromForest is tested first. Without a ForestPoint it falls through: a human
             // comes from the road and a non-human across the field.
-            if (v.Tracks == Tracks.Nothing && ForestPoint != null) // starts a quarter of the way out toward the forest
+            if (v.Tracks == Tracks.FromForest && ForestPoint != null) // starts a quarter of the way out toward the forest
             {
                 // The forest point is flattened to the yard's height, so the start is not raised
                 // or sunk.
@@ -271,7 +271,7 @@ namespace Cottage
             if (Instance == null) return;
             var p = Instance.CirclePath();
             Subtitles.Directional("Footsteps walk around the house", p[4], 6f);
-            // Same ellipse as a visit's WindShifted ending, but 24 s and with only the first
+            // Same ellipse as a visit's Circled ending, but 24 s and with only the first
             // caption.
             Instance.StartCoroutine(Instance.Walk(p, 24f, mufflerHz: 1300f, volume: 0.85f));
         }
@@ -317,7 +317,7 @@ namespace Cottage
             return pts[pts.Count - 1];
         }
 
-        private List<Vector3> CirclePath()
+        internal List<Vector3> CirclePath()
         {
             var pts = new List<Vector3> { DoorOutside.position };
             // Seventeen points for i = 0 to 16; the first and last sit at the same angle and close
@@ -349,15 +349,15 @@ namespace Cottage
             while (!e.Resolved)
             {
                 bool queried = e.QuestionsAsked > 0; // once asked, a reply is the only acceptable silence
-                // Events play only in the AtDoor and BackFromRoad phases. They start after 1.5 s
+                // Events play only in the AtDoor and Silence phases. They start after 1.5 s
                 // in the phase, or 7.5 s once a question has been asked.
-                if ((e.Phase == EncounterPhase.AtDoor || e.Phase == EncounterPhase.BackFromRoad) && e.PhaseTime > (queried ? 7.5f : 1.5f) && Time.time > next)
+                if ((e.Phase == EncounterPhase.AtDoor || e.Phase == EncounterPhase.Silence) && e.PhaseTime > (queried ? 7.5f : 1.5f) && Time.time > next)
                 {
                     next = Time.time + Random.Range(3.5f, 6f);
                     if (e.Visitor.IsHuman)
                     {
                         int r = Random.Range(0, 4);
-                        // A roll of 3 means shuffling at the door. In BackFromRoad it falls
+                        // A roll of 3 means shuffling at the door. In Silence it falls
                         // through to the call branch, so a human calls only in that phase.
                         if (r == 0 || (r == 3 && e.Phase == EncounterPhase.AtDoor))
                             for (int k = 0; k < 3; k++) { Sfx.PlayAt(Sfx.Variant("step_snow_", 5), at, 0.75f, Random.Range(1.1f, 1.3f), 20f, 1800f); yield return new WaitForSeconds(0.22f); }
@@ -383,7 +383,7 @@ namespace Cottage
 
         private IEnumerator KnockAndCall(DoorEncounter e, KnockStyle style)
         {
-            Subtitles.Directional(style == KnockStyle.Three ? "Knocking: three even knocks" : "Knocking: uneven, hurried", DoorOutside.position, 4f);
+            Subtitles.Directional(style == KnockStyle.ExactlyThree ? "Knocking: three even knocks" : "Knocking: uneven, hurried", DoorOutside.position, 4f);
             yield return Knock(style);
             // The first knock is always followed by a call. Later knocks get one half the time,
             // and only if no reply or question came first.
@@ -397,7 +397,7 @@ namespace Cottage
         private IEnumerator Knock(KnockStyle style)
         {
             Vector3 pos = DoorOutside.position + Vector3.up * 1.3f;
-            if (style == KnockStyle.Three) // three deliberate, even, with spaces
+            if (style == KnockStyle.ExactlyThree) // three deliberate, even, with spaces
             {
                 // Three knocks 0.62 s apart, about 1.9 s in all.
                 for (int i = 0; i < 3; i++) { Sfx.PlayAt("knock_heavy_1", pos, 0.95f, 0.95f, 25f, 0f); yield return new WaitForSeconds(0.62f); }
