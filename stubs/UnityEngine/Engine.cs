@@ -77,6 +77,24 @@ namespace UnityEngine
             if (building == 0 && b.gameObject.activeInHierarchy) Wake(b);
         }
 
+        /// <summary>Has the host build a scene; as on a scene load, its scripts wake only once all of it stands.</summary>
+        internal static void BuildScene(int index)
+        {
+            ActiveScene = index;
+            SceneLoadedAt = Time.time;
+            building++;
+            try
+            {
+                SceneBuilder?.Invoke(index);
+            }
+            finally
+            {
+                building--;
+            }
+            foreach (var b in Behaviours.ToArray())
+                if (!b.awoken && !b.destroyed && b.gameObject.activeInHierarchy) Wake(b);
+        }
+
         static void Wake(MonoBehaviour b)
         {
             if (!b.awoken)
@@ -353,9 +371,7 @@ namespace UnityEngine
             pendingScene = null;
             foreach (var go in Objects.ToArray())
                 if (!go.destroyed && go.transform.parent == null && !go.keptOnLoad) DestroyNow(go);
-            ActiveScene = index;
-            SceneLoadedAt = Time.time;
-            SceneBuilder?.Invoke(index);
+            BuildScene(index);
         }
 
         /// <summary>Sends OnApplicationQuit to every live script.</summary>

@@ -34,12 +34,7 @@ namespace UnityEngine
         public static IReadOnlyList<ScreenText> Screen => GUI.Shown;
 
         /// <summary>Builds scene 0 through the builder.</summary>
-        public static void LoadFirstScene()
-        {
-            Engine.ActiveScene = 0;
-            Engine.SceneLoadedAt = Time.time;
-            SceneBuilder?.Invoke(0);
-        }
+        public static void LoadFirstScene() => Engine.BuildScene(0);
 
         /// <summary>Runs one frame of the given unscaled seconds.</summary>
         public static void Frame(float seconds) => Engine.Frame(seconds);
