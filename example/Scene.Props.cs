@@ -9,6 +9,7 @@ namespace Cottage.Example
         {
             BuildHearth(game, player);
             BuildChores(game, player);
+            BuildHouse(game, player);
             BuildDoorway(game, player);
         }
     }

@@ -94,18 +94,43 @@ namespace Cottage.Example
             Box("UpperFloor", new Vector3(7.5f, Upper - 0.1f, 4.8f), new Vector3(15f, 0.2f, 9.6f));
             Box("AtticFloor", new Vector3(7.5f, Attic - 0.1f, 4.8f), new Vector3(15f, 0.2f, 9.6f));
             Box("CellarFloor", new Vector3(3f, Cellar - 0.1f, 7.5f), new Vector3(6f, 0.2f, 4f));
-            // The front wall leaves the doorway open from x 6 to 7.8; the door leaf fills it.
-            Box("WallFront_W", new Vector3(3f, 1.1f, -0.1f), new Vector3(6f, 2.2f, 0.2f));
-            Box("WallFront_E", new Vector3(11.4f, 1.1f, -0.1f), new Vector3(7.2f, 2.2f, 0.2f));
-            Box("WallBack", new Vector3(7.5f, 1.1f, 9.7f), new Vector3(15f, 2.2f, 0.2f));
+            // The outer walls leave the doorway open from x 6 to 7.8, where the door leaf
+            // stands, and a metre for each window, where its glass stands.
+            Wall(0f, new[] { (6f, 7.8f), (2.5f, 3.5f), (8.4f, 9.4f), (12.7f, 13.7f) });
+            Wall(9.6f, new[] { (2.5f, 3.5f), (10f, 11f) });
             Box("WallWest", new Vector3(-0.1f, 1.1f, 4.8f), new Vector3(0.2f, 2.2f, 9.6f));
             Box("WallEast", new Vector3(15.1f, 1.1f, 4.8f), new Vector3(0.2f, 2.2f, 9.6f));
+            Window("Window_Workshop", new Vector3(3f, 1.1f, 0f));
+            Window("Window_ByDoor", new Vector3(8.9f, 1.1f, 0f));
+            Window("Window_Bedroom", new Vector3(13.2f, 1.1f, 0f));
+            Window("Window_Pantry", new Vector3(3f, 1.1f, 9.6f));
+            Window("Window_Living", new Vector3(10.5f, 1.1f, 9.6f));
             // Snow on four sides of the house, level with the floor.
             var world = new GameObject("Snow").transform;
             Box("SnowFront", new Vector3(7.5f, -0.5f, -50f), new Vector3(200f, 1f, 100f), 0f, world);
             Box("SnowBack", new Vector3(7.5f, -0.5f, 59.6f), new Vector3(200f, 1f, 100f), 0f, world);
             Box("SnowWest", new Vector3(-50f, -0.5f, 4.8f), new Vector3(100f, 1f, 9.6f), 0f, world);
             Box("SnowEast", new Vector3(65f, -0.5f, 4.8f), new Vector3(100f, 1f, 9.6f), 0f, world);
+        }
+
+        /// <summary>A wall along x at the given z, 2.2 m high, with openings between the given x's.</summary>
+        static void Wall(float z, (float from, float to)[] openings)
+        {
+            var cuts = openings.OrderBy(o => o.from).ToList();
+            float x = 0f;
+            foreach (var (from, to) in cuts.Append((15f, 15f)))
+            {
+                if (from > x) Box("Wall_" + z + "_" + x, new Vector3((x + from) / 2f, 1.1f, z + (z > 0f ? 0.1f : -0.1f)), new Vector3(from - x, 2.2f, 0.2f));
+                x = to;
+            }
+        }
+
+        /// <summary>A window in an outer wall: the named frame and its pane of glass, which rays look through by name.</summary>
+        static Transform Window(string name, Vector3 at)
+        {
+            var frame = Empty(name, at);
+            Box("Glass", Vector3.zero, new Vector3(1f, 2.2f, 0.06f), 0f, frame.transform);
+            return frame.transform;
         }
 
         /// <summary>The player: a character controller, the controller, and the head with the camera.</summary>
