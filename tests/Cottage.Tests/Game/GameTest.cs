@@ -27,6 +27,9 @@ namespace Cottage.Tests.Game
             Game = new Host(Data);
             Game.Appeared += (time, text) => Seen.Add(text);
             Game.Frame();
+            // The settings load once a run; the tests read the English texts.
+            Loc.SetLanguage("en");
+            Game.Frame();
         }
 
         /// <summary>Runs the example's commands, each of which must be doable.</summary>
@@ -42,6 +45,18 @@ namespace Cottage.Tests.Game
             Assert.Equal(FlowState.Night, GameFlow.Instance.State);
         }
 
+        /// <summary>Night n of a fresh campaign, begun as the autopilot begins it, with the menu skipped.</summary>
+        protected void StartTestNight(int n)
+        {
+            GameFlow.TestNight = n;
+            UnityEngine.SceneManagement.SceneManager.LoadScene(0);
+            // One frame loads the scene, the next starts it.
+            Game.Frame();
+            Game.Frame();
+            GameFlow.Instance.BeginNight();
+            Game.Frame();
+        }
+
         protected bool Saw(string text) => Seen.Any(s => s.Contains(text));
 
         protected static bool Shows(string text) => Host.Visible().Any(s => s.Contains(text));
@@ -49,6 +64,7 @@ namespace Cottage.Tests.Game
         public virtual void Dispose()
         {
             var thrown = StandIn.Exceptions.ToList();
+            GameFlow.TestNight = 0;
             StandIn.Reset();
             if (Directory.Exists(Data)) Directory.Delete(Data, true);
             Assert.Empty(thrown);
