@@ -11,6 +11,7 @@ namespace Cottage.Example
             BuildChores(game, player);
             BuildHouse(game, player);
             BuildDoorway(game, player);
+            BuildFlow(game, player);
         }
     }
 }

@@ -423,6 +423,8 @@ namespace Cottage
         IEnumerator Morning()
         {
             State = FlowState.Morning;
+            // The caption clock waits for the fade-in below; until then no caption, hint or Enter counts.
+            morningShownAt = float.MaxValue;
             FirstPersonController.InputBlocked = true;
             fade = 0f;
             // Fade to black over 1.5 s. The daylight switch below happens while the screen is

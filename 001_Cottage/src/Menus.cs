@@ -38,6 +38,8 @@ namespace Cottage
         private readonly List<Item> items = new List<Item>();
         private readonly List<Rect> rects = new List<Rect>();
         private bool mouseMode;
+        /// <summary>The frame the page was opened; its input waits for the next one.</summary>
+        private int openedFrame = -1;
 
         private Font hand;
         private GUIStyle titleSt, itemSt, itemSel, headerSt, valueSt, noteSt, smallSt, bodySt;
@@ -82,6 +84,7 @@ namespace Cottage
                 backTo = Current == Page.Pause ? Page.Pause : Current == Page.None ? Page.Main
                     : Current == Page.Settings || Current == Page.Controls || Current == Page.Credits ? backTo : Current;
             Current = p;
+            openedFrame = Time.frameCount;
             focus = 0; scroll = scrollTarget = 0f;
             Build();
             // Build has to run first, since this scans the new items. On Settings it skips the
@@ -247,7 +250,8 @@ namespace Cottage
         // ---- input ----
         private void Update()
         {
-            if (Current == Page.None) return;
+            // The Esc that opened the pause menu this frame must not also close it as Back.
+            if (Current == Page.None || openedFrame == Time.frameCount) return;
             // The list is rebuilt every frame, so the values shown and the closures always reflect
             // the current settings.
             Build();
