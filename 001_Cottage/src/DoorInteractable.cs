@@ -48,10 +48,10 @@ namespace Cottage
         public static DoorInteractable Instance { get; private set; }
         void Awake() { Instance = this; }
         /// <summary>
-        /// AtDoor is static and outlives this instance, so it is cleared here or the next door
-        /// would start out "at the door".
+        /// AtDoor and the walking it blocks are static and outlive this instance, so both are
+        /// cleared here or the next scene would start out "at the door", unable to walk.
         /// </summary>
-        void OnDestroy() { if (Instance == this) Instance = null; AtDoor = false; }
+        void OnDestroy() { if (Instance == this) Instance = null; if (AtDoor) FirstPersonController.MoveBlocked = false; AtDoor = false; }
         /// <summary>
         /// The bar's rotation is always set relative to this captured pose, so the scene must place
         /// the bar closed.

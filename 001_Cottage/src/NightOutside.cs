@@ -165,9 +165,9 @@ namespace Cottage
                     Subtitles.Show("Footsteps on the road. Someone is coming. Get inside.", 4f);
                     BodyEffects.Spike(0.6f);
                 }
-                // While the visitor is still knocking, the player only gets a warning. Any later
+                // While the visitor is still on the road, the player only gets a warning. Any later
                 // phase catches them outside.
-                if (enc.Phase != EncounterPhase.Knocking)
+                if (enc.Phase != EncounterPhase.Approaching)
                 {
                     FoundOutside(s, enc, flow, door, runner.Player);
                     return;
