@@ -17,6 +17,8 @@ namespace Cottage.Tests.Game
             PlayerPrefs.SetInt("Cottage.Campaign.Seed", 3);
             PlayerPrefs.Save();
             SceneManager.LoadScene(0);
+            // One frame loads the scene, the next starts it.
+            Game.Frame();
             Game.Frame();
             Assert.True(Shows("Continue – night " + night));
             StartNight();
