@@ -242,7 +242,7 @@ namespace Cottage.Example
             Vector3 spot = t.position + ahead.normalized;
             // The floor under the spot: the highest top below the object's own height.
             float floor = Physics.RaycastAll(spot + Vector3.up * 1.2f, Vector3.down, 6f, Physics.DefaultRaycastLayers, QueryTriggerInteraction.Ignore)
-                .Where(h => !h.transform.IsChildOf(player.transform)).Select(h => h.point.y).DefaultIfEmpty(t.position.y).Max();
+                .Where(h => !h.transform.IsChildOf(player.transform) && h.point.y <= t.position.y + 0.05f).Select(h => h.point.y).DefaultIfEmpty(t.position.y).Max();
             var body = player.GetComponent<CharacterController>();
             if (body != null) body.enabled = false;
             player.transform.SetPositionAndRotation(new Vector3(spot.x, floor, spot.z), Quaternion.LookRotation(-ahead));
