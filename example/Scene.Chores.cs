@@ -68,7 +68,7 @@ namespace Cottage.Example
             Look("Icicles", house, new Vector3(10.5f, 2f, -0.25f), new Vector3(3f, 0.4f, 0.05f)).gameObject.AddComponent<GrowsByNight>();
             game.AddComponent<NightChanges>().Changes.Add(new NightChanges.Change
             {
-                Target = mirror, FromNight = 3, Turn = new Vector3(0f, 0f, 7f), Note = "zrcadlo v síni visí nakřivo",
+                Target = mirror, FromNight = 3, Turn = new Vector3(7f, 0f, 0f), Note = "zrcadlo v síni visí nakřivo",
             });
         }
 
