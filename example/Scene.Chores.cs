@@ -5,18 +5,19 @@ namespace Cottage.Example
     public static partial class Scene
     {
         /// <summary>
-        /// The wind's latches (the back door in the hall and the bedroom casement) and the
+        /// The wind's latches (the workshop door off the hall, the bedroom casement) and the
         /// curtains; her chores: the mirrors under their cloths, the clock, her bed upstairs,
         /// the chalk over the front door, the fumigation pan by the stove, the house spirit's
         /// saucer; and sleep: the player's bed in the bedroom, the kitchen knife, the keyhole.
         /// </summary>
         static void BuildChores(GameObject game, Transform player)
         {
-            // Wind. The back door of the hall and the bedroom casement can work loose; the
-            // bedroom curtain in front of the casement deals with its latch while it needs it.
-            var backDoor = Prop<GustTarget>("BackDoor", new Vector3(7.2f, Ground, 9.45f), new Vector3(0.9f, 2f, 0.08f), 180f);
-            backDoor.IsDoor = true;
-            backDoor.Swing = Empty("Leaf", new Vector3(0.45f, 0f, 0f), backDoor.transform).transform;
+            // Wind. The door from the hall to the workshop and the bedroom casement can work
+            // loose (the back door is barred); the bedroom curtain in front of the casement
+            // deals with its latch while it needs it.
+            var workshopDoor = Prop<GustTarget>("WorkshopDoor", new Vector3(6.05f, Ground, 2f), new Vector3(0.9f, 2f, 0.08f), 90f);
+            workshopDoor.IsDoor = true;
+            workshopDoor.Swing = Empty("Leaf", new Vector3(0.45f, 0f, 0f), workshopDoor.transform).transform;
             // The casement's latch sits low on the sash, below the curtain's hem.
             var casement = Prop<GustTarget>("Casement", new Vector3(13.2f, 0.2f, 0.08f), new Vector3(1f, 0.8f, 0.06f));
             Prop<CurtainInteractable>("Curtain_Bedroom", new Vector3(13.2f, 1f, 0.16f), new Vector3(1.1f, 1.1f, 0.06f)).Latch = casement;
@@ -30,11 +31,11 @@ namespace Cottage.Example
 
             // The mirrors, each under the cloth that hangs over it and slips to the floor in
             // front of it: one in the hall, one in her room upstairs.
-            var mirror = Mirror("Mirror", new Vector3(6.15f, 1.5f, 6.5f), 90f);
+            var mirror = Mirror("Mirror", new Vector3(6.15f, 1.5f, 5.4f), 90f);
             Mirror("HerMirror", new Vector3(14.95f, Upper + 1.5f, 3f), -90f);
 
-            // The bracket clock on the living-room wall; its ticking comes from there.
-            var clock = Prop<ClockInteractable>("Clock", new Vector3(9f, 1.2f, 9.45f), new Vector3(0.35f, 0.45f, 0.2f), 180f);
+            // The bracket clock on the living-room wall past the stove; its ticking comes from there.
+            var clock = Prop<ClockInteractable>("Clock", new Vector3(14.9f, 1.2f, 8.6f), new Vector3(0.35f, 0.45f, 0.2f), -90f);
             game.GetComponent<AudioDirector>().Clock = clock.transform;
 
             // Her bed in the winter room upstairs: nobody lies in it.
@@ -59,7 +60,7 @@ namespace Cottage.Example
 
             // Sleep: his bed in the bedroom next to the warm living room, the knife on the
             // kitchen table, the keyhole in the front door by its bolt.
-            Prop<BedInteractable>("Bed", new Vector3(14f, Ground, 2.2f), new Vector3(1.9f, 0.55f, 0.9f), -90f);
+            Prop<BedInteractable>("Bed", new Vector3(12.6f, Ground, 3f), new Vector3(1.9f, 0.55f, 0.9f), 180f);
             Prop<KnifeInteractable>("Knife", new Vector3(10.15f, 0.75f, 1.5f), new Vector3(0.25f, 0.03f, 0.06f));
             Prop<KeyholeInteractable>("Keyhole", new Vector3(7.55f, 0.94f, 0.06f), new Vector3(0.12f, 0.12f, 0.04f));
 

@@ -42,7 +42,7 @@ namespace Cottage.Tests.Game
         {
             StartNight();
             // A checked bolt is left alone for a while, so the wind goes for the casement.
-            Do("goto BackDoor", "press e");
+            Do("goto WorkshopDoor", "press e");
             Assert.True(Saw("The bolt holds."));
             var casement = Find<GustTarget>("Casement");
             Until(() => GustManager.Instance.LooseTarget != null, 90f);
@@ -63,7 +63,7 @@ namespace Cottage.Tests.Game
         public void ALatchLeftLooseBurstsOpenLetsTheColdInAndKeepsHimFromBedTillShut()
         {
             StartNight();
-            Do("goto BackDoor", "press e");
+            Do("goto WorkshopDoor", "press e");
             var casement = Find<GustTarget>("Casement");
             Until(() => casement.State == GustTarget.Status.Open, 150f);
             Assert.Equal(1, GustManager.Instance.Bursts);
