@@ -24,6 +24,8 @@ namespace Cottage.Tests.Game
         protected GameTest()
         {
             StandIn.Reset();
+            // The game's chances come out the same on every run.
+            UnityEngine.Random.InitState(1);
             Game = new Host(Data);
             Game.Appeared += (time, text) => Seen.Add(text);
             Game.Frame();

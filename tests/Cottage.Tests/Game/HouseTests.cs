@@ -303,10 +303,11 @@ namespace Cottage.Tests.Game
             Assert.True(Saw("That is inside the house. I should go and see to it."));
             Assert.NotEqual(rest, Events.Chair.localRotation);
             Do("wait 64");
-            float before = Night.Sanity.Value;
+            // The bite is booked to the unseen, apart from what the wind or the night take meanwhile.
+            float before = Night.Sanity.Ledger.Of(SanityCause.Unseen);
             Do("wait 2");
             Assert.Equal((Kind.None, 0, 1), (Events.Active, Events.Handled, Events.Ignored));
-            Assert.InRange(before - Night.Sanity.Value, 0.055f, 0.07f);
+            Assert.InRange(Night.Sanity.Ledger.Of(SanityCause.Unseen) - before, 0.055f, 0.07f);
             Assert.Equal(rest, Events.Chair.localRotation);
         }
 
