@@ -35,10 +35,13 @@ namespace UnityEngine
         static Messages For(Type t)
         {
             if (messages.TryGetValue(t, out var m)) return m;
-            m = new Messages();
-            foreach (var f in typeof(Messages).GetFields())
-                f.SetValue(m, Find(t, f.Name));
-            return messages[t] = m;
+            return messages[t] = new Messages
+            {
+                Awake = Find(t, "Awake"), OnEnable = Find(t, "OnEnable"), Start = Find(t, "Start"),
+                Update = Find(t, "Update"), LateUpdate = Find(t, "LateUpdate"), OnGUI = Find(t, "OnGUI"),
+                OnDisable = Find(t, "OnDisable"), OnDestroy = Find(t, "OnDestroy"), OnApplicationQuit = Find(t, "OnApplicationQuit"),
+                OnTriggerEnter = Find(t, "OnTriggerEnter"), OnTriggerStay = Find(t, "OnTriggerStay"), OnTriggerExit = Find(t, "OnTriggerExit"),
+            };
         }
 
         static MethodInfo Find(Type t, string name)
@@ -464,7 +467,7 @@ namespace UnityEngine
             {
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsInitOnly || f.IsNotSerialized) continue;
+                    if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false)) continue;
                     if (script && !f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
                     f.SetValue(to, Remap(f.GetValue(from), map));
                 }

@@ -24,7 +24,7 @@ namespace Cottage.Tests.Game
             sanity.Set(0f);
             Do("wait 2");
             Assert.Equal(FlowState.Failed, GameFlow.Instance.State);
-            Assert.True(Host.Visible().Any(t => t.Contains(causes)));
+            Assert.Contains(Host.Visible(), t => t.Contains(causes));
         }
 
         [Fact]
