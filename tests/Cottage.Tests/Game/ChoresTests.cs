@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Cottage.Core;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Cottage.Tests.Game
@@ -17,11 +16,9 @@ namespace Cottage.Tests.Game
         /// <summary>A saved campaign at that night: the menu offers to continue it, then the intro is skipped.</summary>
         void StartNightOf(int night, Action beforeItStarts = null)
         {
-            PlayerPrefs.SetInt("Cottage.Campaign.Night", night);
-            SceneManager.LoadScene(0);
-            Do("wait 0.1");
+            LoadSaved(night);
             beforeItStarts?.Invoke();
-            Do("click Continue", "press escape", "wait 1");
+            StartNight();
             Assert.Equal(night, Night.Config.Night);
         }
 

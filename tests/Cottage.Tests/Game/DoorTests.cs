@@ -1,6 +1,5 @@
 using Cottage.Core;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Cottage.Tests.Game
@@ -9,20 +8,6 @@ namespace Cottage.Tests.Game
     public sealed class DoorTests : GameTest
     {
         static NightState State => NightRunner.Instance.State;
-
-        /// <summary>Continues a saved campaign at the given night, through the menu.</summary>
-        void StartNight(int night)
-        {
-            PlayerPrefs.SetInt("Cottage.Campaign.Night", night);
-            PlayerPrefs.SetInt("Cottage.Campaign.Seed", 3);
-            PlayerPrefs.Save();
-            SceneManager.LoadScene(0);
-            // One frame loads the scene, the next starts it.
-            Game.Frame();
-            Game.Frame();
-            Assert.True(Shows("Continue – night " + night));
-            StartNight();
-        }
 
         /// <summary>Runs the night's clock fast until the named visitor knocks, then at its own pace.</summary>
         void UntilKnock(string id)
@@ -71,7 +56,7 @@ namespace Cottage.Tests.Game
         [Fact]
         public void TheVoiceFromTheForestIsAnsweredWithQ()
         {
-            StartNight(2);
+            ContinueNight(2, p => p.Seed = 3);
             NightRunner.Instance.TimeScale = 12f;
             for (int i = 0; i < 20000 && State.ActiveCall == null; i++) Game.Frame();
             NightRunner.Instance.TimeScale = 1f;
@@ -144,7 +129,7 @@ namespace Cottage.Tests.Game
         [InlineData(false, true, Outcome.Repelled)]
         public void RefusedCreatureLeansOnTheDoorAndOnlyTheBarOrSaltKeepsItOut(bool hold, bool salt, Outcome expected)
         {
-            StartNight(4);
+            ContinueNight(4, p => p.Seed = 3);
             if (salt)
             {
                 Do("goto Salt", "hold e 1.6");
@@ -191,7 +176,7 @@ namespace Cottage.Tests.Game
         [Fact]
         public void TheTouristLetInWalksToTheStoveAndTalks()
         {
-            StartNight(2);
+            ContinueNight(2, p => p.Seed = 3);
             StepToTheDoor("tourist");
             Do("hold e 2.6");
             Assert.True(Saw("The stranger warms his hands by the stove."));
@@ -229,7 +214,7 @@ namespace Cottage.Tests.Game
         [Fact]
         public void TooManyQuestionsSilenceTheCreatureAndSendYouFromTheDoor()
         {
-            StartNight(4);
+            ContinueNight(4, p => p.Seed = 3);
             StepToTheDoor("false_lojza");
             Do("press digit1", "press digit1", "press digit1");
             Assert.True(Saw("The voice falls silent."));

@@ -2,8 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Cottage.Core.Scenarios;
 using Cottage.Example;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 // The engine stand-in is one static world, so the game's tests run one at a time.
@@ -47,16 +49,24 @@ namespace Cottage.Tests.Game
             Assert.Equal(FlowState.Night, GameFlow.Instance.State);
         }
 
-        /// <summary>Night n of a fresh campaign, begun as the autopilot begins it, with the menu skipped.</summary>
-        protected void StartTestNight(int n)
+        /// <summary>A campaign saved at that night, the scene loaded again, and its menu offering to continue it.</summary>
+        protected void LoadSaved(int night, Action<CampaignProgress> setup = null)
         {
-            GameFlow.TestNight = n;
-            UnityEngine.SceneManagement.SceneManager.LoadScene(0);
-            // One frame loads the scene, the next starts it.
-            Game.Frame();
-            Game.Frame();
-            GameFlow.Instance.BeginNight();
-            Game.Frame();
+            var progress = new CampaignProgress { Night = night };
+            setup?.Invoke(progress);
+            CampaignSave.Save(progress);
+            SceneManager.LoadScene(0);
+            Do("wait 0.1");
+            Assert.True(Shows("Continue – night " + night));
+            Seen.Clear();
+        }
+
+        /// <summary>A saved night continued from the menu, the intro skipped.</summary>
+        protected void ContinueNight(int night, Action<CampaignProgress> setup = null)
+        {
+            LoadSaved(night, setup);
+            StartNight();
+            Assert.Equal(night, NightRunner.Instance.State.Config.Night);
         }
 
         protected bool Saw(string text) => Seen.Any(s => s.Contains(text));
@@ -66,7 +76,6 @@ namespace Cottage.Tests.Game
         public virtual void Dispose()
         {
             var thrown = StandIn.Exceptions.ToList();
-            GameFlow.TestNight = 0;
             StandIn.Reset();
             if (Directory.Exists(Data)) Directory.Delete(Data, true);
             Assert.Empty(thrown);

@@ -1,8 +1,6 @@
 using System.Linq;
 using Cottage.Core;
-using Cottage.Core.Scenarios;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Cottage.Tests.Game
@@ -308,10 +306,7 @@ namespace Cottage.Tests.Game
         public void TheFrozenBucketMustBeBrokenBeforeTheKettleAndFreezesAgain()
         {
             // Only the sixth night freezes the bucket.
-            CampaignSave.Save(new CampaignProgress { Night = 6 });
-            SceneManager.LoadScene(0);
-            Do("wait 0.2", "press enter", "press escape", "wait 1");
-            Assert.Equal(6, Night.Config.Night);
+            ContinueNight(6);
             var bucket = WaterBucket.Instance;
             Assert.False(bucket.Frozen);
             Night.Clock.Tick(0.2f * Night.Clock.RealNightSeconds);

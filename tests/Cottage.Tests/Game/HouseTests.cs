@@ -1,9 +1,7 @@
-using System;
 using System.Linq;
 using Cottage.Core;
 using Cottage.Core.Scenarios;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 using Kind = Cottage.HouseEvents.Kind;
 using Object = UnityEngine.Object;
@@ -18,19 +16,6 @@ namespace Cottage.Tests.Game
         static HouseEvents Events => HouseEvents.Instance;
 
         static CleanupItem Item(string name) => CleanupItem.All.Single(i => i.name == name);
-
-        /// <summary>A campaign saved at that night, the scene loaded again, and Continue on the menu.</summary>
-        void Continue(int night, Action<CampaignProgress> setup = null)
-        {
-            var p = new CampaignProgress { Night = night };
-            setup?.Invoke(p);
-            CampaignSave.Save(p);
-            SceneManager.LoadScene(0);
-            Do("wait 0.1");
-            Assert.True(Shows("Continue – night " + night));
-            Seen.Clear();
-            StartNight();
-        }
 
         /// <summary>The night's clock moved on to the hour, as if the hours between had passed quietly.</summary>
         static void Until(float hour) => Night.Clock.Tick(Night.Clock.SecondsUntil(hour));
@@ -70,7 +55,7 @@ namespace Cottage.Tests.Game
         [Fact]
         public void AnOpenHatchAfterThreeLetsTheColdUpAndThrowsHerThingsAbout()
         {
-            Continue(4, p => { p.CellarSacksMoved = p.CellarUnlocked = true; p.CleanedMask = 0b1011; });
+            ContinueNight(4, p => { p.CellarSacksMoved = p.CellarUnlocked = true; p.CleanedMask = 0b1011; });
             // Packed on earlier nights, they start in the crate.
             Assert.True(Item("CleanCoats").Done);
             Assert.False(Item("CleanSlippers").Done);
@@ -99,7 +84,7 @@ namespace Cottage.Tests.Game
             Assert.Equal(matches, Night.Supplies.Matches);
 
             // Shut in time, the steps stop and her things stay packed.
-            Continue(4, p => { p.CellarSacksMoved = p.CellarUnlocked = true; p.CleanedMask = 0b1011; });
+            ContinueNight(4, p => { p.CellarSacksMoved = p.CellarUnlocked = true; p.CleanedMask = 0b1011; });
             Night.Config.Visits.Clear();
             Do("goto Hatch", "hold e 0.6");
             Until(27f);
@@ -119,7 +104,7 @@ namespace Cottage.Tests.Game
             Do("goto Hatch", "wait 0.2");
             Assert.Null(CellarHatch.Instance.Prompt);
 
-            Continue(3);
+            ContinueNight(3);
             Do("goto Hatch", "hold e 1.6", "wait 0.2");
             Assert.True(Progress.CellarSacksMoved);
             Assert.True(Shows("A hatch in the floor. Padlocked"));
@@ -163,7 +148,7 @@ namespace Cottage.Tests.Game
         [Fact]
         public void HerChestGivesOnePageANightAndNoneAhead()
         {
-            Continue(4, p => p.DiaryPages = 1);
+            ContinueNight(4, p => p.DiaryPages = 1);
             Assert.Equal("Tonight: her chest in the attic. Read what she wrote in 1958", NightGoal.Instance.Text);
             Do("goto Chest", "hold e 1.6");
             Assert.Equal(2, Progress.DiaryPages);
@@ -173,7 +158,7 @@ namespace Cottage.Tests.Game
             Assert.Null(Object.FindFirstObjectByType<DiaryChest>().Prompt);
 
             // On night 3 with two pages found, the third waits for the next night.
-            Continue(3, p => p.DiaryPages = 2);
+            ContinueNight(3, p => p.DiaryPages = 2);
             Do("goto Chest", "hold e 1.6");
             Assert.True(Saw("Linen, moth balls, a christening gown. Nothing else."));
             Assert.Equal(2, Progress.DiaryPages);
@@ -230,12 +215,12 @@ namespace Cottage.Tests.Game
         [Fact]
         public void AGoalMetBeforeDuskGivesWayToWhatIsLeft()
         {
-            Continue(2, p => p.CleanedMask = 1 << 3);
+            ContinueNight(2, p => p.CleanedMask = 1 << 3);
             Do("wait 9.5");
             Assert.True(Shows("Tonight: pack what is still left of her things"));
 
             // With everything packed the last night has no goal.
-            Continue(7, p => p.CleanedMask = 0b111111);
+            ContinueNight(7, p => p.CleanedMask = 0b111111);
             Assert.Null(NightGoal.Instance.Text);
             Do("goto Crate", "wait 0.2");
             Assert.True(Shows("Grandmother's things: 6 of 6 packed"));
@@ -244,7 +229,7 @@ namespace Cottage.Tests.Game
         [Fact]
         public void TheNightsRuleIsAnnouncedStruckAndKept()
         {
-            Continue(4);
+            ContinueNight(4);
             Do("wait 19");
             Assert.True(Saw("Her rule for tonight: from 23:00 till 00:00 tread softly"));
             Until(23f);
@@ -262,7 +247,7 @@ namespace Cottage.Tests.Game
             Assert.False(Saw("You can walk upright again."));
 
             // Crouched, the same walk breaks nothing, and the hour kept is rewarded.
-            Continue(4);
+            ContinueNight(4);
             Until(23f);
             Do("wait 0.2", "press c", "hold w 3.5", "hold s 3.5");
             Assert.Equal(0, NightRules.Instance.Rule.Strikes);
@@ -295,7 +280,7 @@ namespace Cottage.Tests.Game
         [Fact]
         public void ARockingChairLeftAloneBitesAndStops()
         {
-            Continue(2);
+            ContinueNight(2);
             Night.Config.Visits.Clear();   // nobody at the door to stop the event's clock
             var rest = Events.Chair.localRotation;
             Assert.True(Events.Force(Kind.Chair));
@@ -326,7 +311,7 @@ namespace Cottage.Tests.Game
         [Fact]
         public void KnockingUnderTheHatchIsHeldDownOrFliesItOpen()
         {
-            Continue(3, p => { p.CellarSacksMoved = p.CellarUnlocked = true; });
+            ContinueNight(3, p => { p.CellarSacksMoved = p.CellarUnlocked = true; });
             Night.Config.Visits.Clear();
             Assert.True(Events.Force(Kind.Hatch));
             Do("goto Hatch", "wait 0.2");

@@ -40,7 +40,7 @@ namespace Cottage.Tests.Game
         public void CrouchingLowersTheEyesAndKeepsTheQuietHour()
         {
             // Night 4's rule is the quiet hour, from 23:00.
-            StartTestNight(4);
+            ContinueNight(4);
             var runner = NightRunner.Instance;
             runner.TimeScale = 400f;
             while (runner.State.Clock.Hour < 23.02f) Game.Frame();
