@@ -9,8 +9,6 @@ namespace UnityEngine
     /// <summary>The languages the game tells apart.</summary>
     public enum SystemLanguage { English, Czech, Slovak, German, Polish, French, Spanish, Unknown }
 
-    public enum RuntimePlatform { LinuxPlayer, WindowsPlayer, OSXPlayer }
-
     /// <summary>The running program.</summary>
     public static class Application
     {
@@ -31,9 +29,6 @@ namespace UnityEngine
         public static bool isPlaying => true;
         public static bool isEditor => false;
         public static bool isBatchMode => false;
-        public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
-        public static int targetFrameRate { get; set; } = -1;
-        public static bool runInBackground { get; set; }
 
         /// <summary>Whether something asked the program to end.</summary>
         internal static bool QuitRequested { get; set; }
@@ -66,8 +61,6 @@ namespace UnityEngine
         public static void Log(object message) => Console.Error.WriteLine(message);
 
         public static void LogWarning(object message) => Console.Error.WriteLine("Warning: " + message);
-
-        public static void LogError(object message) => Console.Error.WriteLine("Error: " + message);
 
         /// <summary>Also kept for the host, which can tell a run that threw.</summary>
         public static void LogException(Exception exception)
@@ -105,8 +98,6 @@ namespace UnityEngine.SceneManagement
     {
         public int buildIndex;
         public string name;
-
-        public bool IsValid() => true;
     }
 
     /// <summary>Scene loading: the host builds the scene again.</summary>

@@ -43,8 +43,6 @@ namespace UnityEngine
         public void Play() => startedAt = Time.time;
 
         public void Stop() => startedAt = float.NegativeInfinity;
-
-        public void PlayOneShot(AudioClip oneShot, float volumeScale = 1f) { }
     }
 
     /// <summary>The listener: the master volume and pause.</summary>

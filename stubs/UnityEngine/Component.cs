@@ -32,8 +32,6 @@ namespace UnityEngine
 
         public Component GetComponent(Type type) => owner.GetComponent(type);
 
-        public bool TryGetComponent<T>(out T component) => owner.TryGetComponent(out component);
-
         public T[] GetComponents<T>() => owner.GetComponents<T>();
 
         public T GetComponentInChildren<T>(bool includeInactive = false) => owner.GetComponentInChildren<T>(includeInactive);
@@ -78,11 +76,5 @@ namespace UnityEngine
 
         public void StopCoroutine(Coroutine routine) => Engine.StopCoroutine(this, routine);
 
-        public void StopCoroutine(IEnumerator routine) => Engine.StopCoroutine(this, routine);
-
-        public void StopAllCoroutines() => Engine.StopCoroutines(this);
-
-        /// <summary>Debug.Log under the name the engine gives it on scripts.</summary>
-        public static void print(object message) => Debug.Log(message);
     }
 }

@@ -15,9 +15,6 @@ namespace UnityEngine
         public WaitForSeconds(float seconds) => this.seconds = seconds;
     }
 
-    /// <summary>Waits until the frame's updates are done; the stand-in resumes it the next frame.</summary>
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
-
     /// <summary>A wait that asks, each frame, whether it still goes on.</summary>
     public abstract class CustomYieldInstruction : IEnumerator
     {
@@ -65,7 +62,6 @@ namespace UnityEngine
     {
         internal readonly MonoBehaviour owner;
         internal readonly System.Collections.Generic.Stack<IEnumerator> stack = new System.Collections.Generic.Stack<IEnumerator>();
-        internal IEnumerator root;
         internal object waitingOn;
         internal float resumeAt;
         internal int resumedFrame;
@@ -74,7 +70,6 @@ namespace UnityEngine
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
             this.owner = owner;
-            root = routine;
             stack.Push(routine);
         }
     }

@@ -218,12 +218,6 @@ namespace UnityEngine
             if (co != null) co.done = true;
         }
 
-        internal static void StopCoroutine(MonoBehaviour owner, IEnumerator routine)
-        {
-            foreach (var co in coroutines)
-                if (co.owner == owner && co.root == routine) co.done = true;
-        }
-
         internal static void StopCoroutines(MonoBehaviour owner)
         {
             foreach (var co in coroutines)
@@ -368,12 +362,12 @@ namespace UnityEngine
 
         internal static void LoadScene(int index) => pendingScene = index;
 
-        /// <summary>Destroys every object not kept through loads and has the host build the scene.</summary>
+        /// <summary>Destroys every object and has the host build the scene.</summary>
         static void LoadNow(int index)
         {
             pendingScene = null;
             foreach (var go in Objects.ToArray())
-                if (!go.destroyed && go.transform.parent == null && !go.keptOnLoad) DestroyNow(go);
+                if (!go.destroyed && go.transform.parent == null) DestroyNow(go);
             BuildScene(index);
         }
 

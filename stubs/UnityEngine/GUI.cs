@@ -92,10 +92,6 @@ namespace UnityEngine
 
         public static void Label(Rect position, GUIContent content, GUIStyle style) => Record(position, content?.text, style, false);
 
-        public static void Box(Rect position, string text) => Record(position, text, skin.box, false);
-
-        public static void Box(Rect position, string text, GUIStyle style) => Record(position, text, style, false);
-
         public static void DrawTexture(Rect position, Texture image) { }
 
         public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode, bool alphaBlend = true, float imageAspect = 0f) { }
@@ -116,8 +112,6 @@ namespace UnityEngine
         public static void SetNextControlName(string name) => nextControlName = name;
 
         public static void FocusControl(string name) => focusedControl = name;
-
-        public static string GetNameOfFocusedControl() => focusedControl ?? "";
 
         public static string TextField(Rect position, string text) => TextField(position, text, int.MaxValue, skin.textField);
 
@@ -169,13 +163,6 @@ namespace UnityEngine
         {
             var p = new Vector3(pivotPoint.x, pivotPoint.y, 0f);
             GUI.matrix = Matrix4x4.TRS(p, Quaternion.Euler(0f, 0f, angle), Vector3.one)
-                * Matrix4x4.TRS(-p, Quaternion.identity, Vector3.one) * GUI.matrix;
-        }
-
-        public static void ScaleAroundPivot(Vector2 scale, Vector2 pivotPoint)
-        {
-            var p = new Vector3(pivotPoint.x, pivotPoint.y, 0f);
-            GUI.matrix = Matrix4x4.TRS(p, Quaternion.identity, new Vector3(scale.x, scale.y, 1f))
                 * Matrix4x4.TRS(-p, Quaternion.identity, Vector3.one) * GUI.matrix;
         }
     }
@@ -344,8 +331,6 @@ namespace UnityEngine
 
         public bool isMouse => type == EventType.MouseDown || type == EventType.MouseUp || type == EventType.MouseMove || type == EventType.MouseDrag || type == EventType.ScrollWheel;
 
-        public bool isKey => type == EventType.KeyDown || type == EventType.KeyUp;
-
         /// <summary>Marks the event handled, so later controls skip it.</summary>
         public void Use() => type = EventType.Used;
     }
@@ -386,8 +371,6 @@ namespace UnityEngine
             new Resolution { width = 1600, height = 900 },
             new Resolution { width = 1920, height = 1080 },
         };
-
-        public static Resolution currentResolution => new Resolution { width = width, height = height };
 
         /// <summary>The stand-in keeps its 1920 by 1080 screen, so the host's points stay where they were; the mode is kept.</summary>
         public static void SetResolution(int w, int h, bool fullscreen) => fullScreen = fullscreen;

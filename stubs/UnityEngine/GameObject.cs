@@ -12,7 +12,6 @@ namespace UnityEngine
     public sealed class GameObject : Object
     {
         internal readonly List<Component> components = new List<Component>();
-        internal bool keptOnLoad;
         bool activeSelfValue = true;
 
         /// <summary>Makes an object at the origin, active, with a transform and the given components.</summary>
@@ -85,12 +84,6 @@ namespace UnityEngine
 
         public Component GetComponent(Type type) => components.FirstOrDefault(c => !c.destroyed && type.IsInstanceOfType(c));
 
-        public bool TryGetComponent<T>(out T component)
-        {
-            component = GetComponent<T>();
-            return component != null && !(component is Object o && !o);
-        }
-
         public T[] GetComponents<T>() => components.Where(c => !c.destroyed).OfType<T>().ToArray();
 
         public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
@@ -144,11 +137,6 @@ namespace UnityEngine
             }
             return Engine.Objects.FirstOrDefault(o => !o.destroyed && o.activeInHierarchy && o.name == name);
         }
-
-        /// <summary>The first active object with the tag.</summary>
-        public static GameObject FindWithTag(string tag) => Engine.Objects.FirstOrDefault(o => !o.destroyed && o.activeInHierarchy && o.tag == tag);
-
-        public static GameObject FindGameObjectWithTag(string tag) => FindWithTag(tag);
 
         /// <summary>An object with a mesh, a renderer and the matching collider, one unit across.</summary>
         public static GameObject CreatePrimitive(PrimitiveType type)

@@ -12,10 +12,6 @@ namespace UnityEngine
     /// <summary>The order the Find calls return objects in; the stand-in keeps creation order.</summary>
     public enum FindObjectsSortMode { None, InstanceID }
 
-    /// <summary>Hides an object from the editor; kept and ignored.</summary>
-    [Flags]
-    public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSave = 52, HideAndDontSave = 61 }
-
     /// <summary>Base of every engine object.</summary>
     public class Object
     {
@@ -31,9 +27,6 @@ namespace UnityEngine
             set => objectName = value ?? "";
         }
 
-        /// <summary>Kept and ignored.</summary>
-        public HideFlags hideFlags { get; set; }
-
         /// <summary>A copy of an asset such as a material, with an id of its own.</summary>
         internal Object ShallowCopy()
         {
@@ -41,9 +34,6 @@ namespace UnityEngine
             copy.id = ++nextId;
             return copy;
         }
-
-        /// <summary>A number unique to this object.</summary>
-        public int GetInstanceID() => id;
 
         public override int GetHashCode() => id;
 
@@ -74,13 +64,6 @@ namespace UnityEngine
         /// <summary>Destroys the object now.</summary>
         public static void DestroyImmediate(Object obj) => Engine.DestroyNow(obj);
 
-        /// <summary>Keeps the object through a scene load.</summary>
-        public static void DontDestroyOnLoad(Object target)
-        {
-            var go = target as GameObject ?? (target as Component)?.gameObject;
-            if (go != null) go.transform.root.gameObject.keptOnLoad = true;
-        }
-
         /// <summary>Copies a game object, or a component's whole game object, with its children.</summary>
         public static T Instantiate<T>(T original) where T : Object => (T)Engine.Clone(original, null, false);
 
@@ -102,9 +85,6 @@ namespace UnityEngine
 
         /// <summary>The first live object of the type.</summary>
         public static T FindFirstObjectByType<T>(FindObjectsInactive inactive) where T : Object => FindObjectsByType<T>(inactive).FirstOrDefault();
-
-        /// <summary>Any live object of the type on an active game object.</summary>
-        public static T FindAnyObjectByType<T>() where T : Object => FindFirstObjectByType<T>();
 
         /// <summary>Every live object of the type on an active game object.</summary>
         public static T[] FindObjectsByType<T>(FindObjectsSortMode sort) where T : Object => FindObjectsByType<T>(FindObjectsInactive.Exclude);

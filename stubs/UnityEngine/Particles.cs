@@ -55,7 +55,7 @@ namespace UnityEngine
     /// <summary>Draws a particle system; nothing is drawn here.</summary>
     public class ParticleSystemRenderer : Renderer { }
 
-    /// <summary>A particle system: its settings are kept, and it counts what it emits.</summary>
+    /// <summary>A particle system: its settings are kept; nothing is emitted or drawn.</summary>
     public class ParticleSystem : Component
     {
         /// <summary>A number, a random range or a curve.</summary>
@@ -145,20 +145,11 @@ namespace UnityEngine
         public ColorOverLifetimeModule colorOverLifetime { get; } = new ColorOverLifetimeModule();
         public NoiseModule noise { get; } = new NoiseModule();
 
-        public bool isPlaying { get; private set; }
+        public void Play(bool withChildren = true) { }
 
-        /// <summary>How many particles were emitted by hand; none live or die here.</summary>
-        public int particleCount { get; private set; }
+        public void Stop(bool withChildren = true, ParticleSystemStopBehavior stopBehavior = ParticleSystemStopBehavior.StopEmitting) { }
 
-        public void Play(bool withChildren = true) => isPlaying = true;
-
-        public void Stop(bool withChildren = true, ParticleSystemStopBehavior stopBehavior = ParticleSystemStopBehavior.StopEmitting)
-        {
-            isPlaying = false;
-            if (stopBehavior == ParticleSystemStopBehavior.StopEmittingAndClear) particleCount = 0;
-        }
-
-        public void Emit(int count) => particleCount += count;
+        public void Emit(int count) { }
 
         public void Simulate(float t, bool withChildren = true, bool restart = true, bool fixedTimeStep = true) { }
     }

@@ -22,7 +22,6 @@ namespace UnityEngine
         public Collider collider;
 
         public Transform transform => collider?.transform;
-        public Rigidbody rigidbody => null;
     }
 
     /// <summary>A set of layers, one bit a layer.</summary>
@@ -36,24 +35,6 @@ namespace UnityEngine
         /// <summary>The engine's built-in layers; the game makes none of its own.</summary>
         public static int NameToLayer(string name)
             => name == "Default" ? 0 : name == "TransparentFX" ? 1 : name == "Ignore Raycast" ? 2 : name == "Water" ? 4 : name == "UI" ? 5 : -1;
-
-        public static int GetMask(params string[] names)
-        {
-            int m = 0;
-            foreach (var n in names)
-            {
-                int l = NameToLayer(n);
-                if (l >= 0) m |= 1 << l;
-            }
-            return m;
-        }
-    }
-
-    /// <summary>Kept so that code asking for a body finds none.</summary>
-    public class Rigidbody : Component
-    {
-        public bool isKinematic;
-        public bool useGravity = true;
     }
 
     /// <summary>A shape that rays and the player collide with, by its world-space bounds.</summary>
@@ -68,8 +49,6 @@ namespace UnityEngine
         }
 
         public bool isTrigger;
-        public Rigidbody attachedRigidbody => null;
-        public PhysicsMaterial sharedMaterial;
 
         /// <summary>The box in the world that the shape fills.</summary>
         public abstract Bounds bounds { get; }
@@ -93,9 +72,6 @@ namespace UnityEngine
             return b;
         }
     }
-
-    /// <summary>Kept and ignored.</summary>
-    public class PhysicsMaterial : Object { }
 
     public class BoxCollider : Collider
     {
@@ -154,7 +130,6 @@ namespace UnityEngine
 
         public bool isGrounded { get; private set; }
         public Vector3 velocity { get; private set; }
-        public CollisionFlags collisionFlags { get; private set; }
 
         public override Bounds bounds => WorldBox(center, new Vector3(radius * 2f, Mathf.Max(height, radius * 2f), radius * 2f));
 
@@ -189,15 +164,7 @@ namespace UnityEngine
                 }
             }
             velocity = Time.deltaTime > 0f ? (transform.position - start) / Time.deltaTime : Vector3.zero;
-            collisionFlags = flags;
             return flags;
-        }
-
-        /// <summary>Walks with gravity; the speed is per second.</summary>
-        public bool SimpleMove(Vector3 speed)
-        {
-            Move(speed * Time.deltaTime + Vector3.down * 0.5f);
-            return isGrounded;
         }
 
         /// <summary>The top of the highest solid under the capsule, below the given height.</summary>
@@ -232,11 +199,6 @@ namespace UnityEngine
     public static class Physics
     {
         public const int DefaultRaycastLayers = ~4;
-        public const int AllLayers = ~0;
-        public const int IgnoreRaycastLayer = 4;
-
-        /// <summary>Whether UseGlobal queries report triggers.</summary>
-        public static bool queriesHitTriggers { get; set; } = true;
 
         public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
 
@@ -250,8 +212,6 @@ namespace UnityEngine
             else { ignored.Remove((a, b)); ignored.Remove((b, a)); }
         }
 
-        public static bool GetIgnoreCollision(Collider a, Collider b) => ignored.Contains((a, b));
-
         /// <summary>The solid colliders that block a mover, less its own and those it ignores.</summary>
         internal static IEnumerable<Collider> Solids(Collider mover)
             => Engine.Colliders.Where(c => c != mover && c.Live && !c.isTrigger && !ignored.Contains((mover, c)) && !c.transform.IsChildOf(mover.transform));
@@ -259,8 +219,8 @@ namespace UnityEngine
         static bool Counts(Collider c, int mask, QueryTriggerInteraction q)
         {
             if (!c.Live || (mask & (1 << c.gameObject.layer)) == 0) return false;
-            bool triggers = q == QueryTriggerInteraction.Collide || (q == QueryTriggerInteraction.UseGlobal && queriesHitTriggers);
-            return triggers || !c.isTrigger;
+            // As in the engine's default settings, only Ignore leaves triggers out.
+            return q != QueryTriggerInteraction.Ignore || !c.isTrigger;
         }
 
         /// <summary>Every hit along the ray, nearest first; a collider that holds the ray's origin is not hit.</summary>
@@ -302,9 +262,6 @@ namespace UnityEngine
             return hits.Count > 0;
         }
 
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
-
         public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
             => Cast(origin, direction, maxDistance, layerMask, queryTriggerInteraction).ToArray();
 
@@ -318,7 +275,7 @@ namespace UnityEngine
         }
 
         /// <summary>The colliders whose bounds come within the radius of the segment between the two points.</summary>
-        public static Collider[] OverlapCapsule(Vector3 point0, Vector3 point1, float radius, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+        public static Collider[] OverlapCapsule(Vector3 point0, Vector3 point1, float radius, int layerMask = ~0, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
             var found = new List<Collider>();
             foreach (var c in Engine.Colliders.ToArray())
@@ -334,9 +291,6 @@ namespace UnityEngine
             }
             return found.ToArray();
         }
-
-        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => OverlapCapsule(position, position, radius, layerMask, queryTriggerInteraction);
 
         /// <summary>Sends trigger messages between trigger colliders and the character controllers inside them.</summary>
         internal static void StepTriggers(Action<Collider, Collider, string> send)

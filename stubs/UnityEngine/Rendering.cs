@@ -57,8 +57,6 @@ namespace UnityEngine
             if (x >= 0 && y >= 0 && x < width && y < height) pixels[y * width + x] = c;
         }
 
-        public Color GetPixel(int x, int y) => pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)];
-
         public void SetPixels32(Color32[] colors)
         {
             for (int i = 0; i < colors.Length && i < pixels.Length; i++) pixels[i] = colors[i];
@@ -154,8 +152,6 @@ namespace UnityEngine
         public void SetTextureScale(string name, Vector2 scale) => values[name + "_ST"] = scale;
 
         public void EnableKeyword(string keyword) => keywords.Add(keyword);
-
-        public void DisableKeyword(string keyword) => keywords.Remove(keyword);
 
         public void SetOverrideTag(string tag, string value) => values["tag:" + tag] = value;
     }
@@ -297,7 +293,6 @@ namespace UnityEngine
     {
         public float fieldOfView { get; set; } = 60f;
         public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
         public Color backgroundColor { get; set; } = Color.black;
 

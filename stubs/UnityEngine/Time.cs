@@ -24,11 +24,5 @@ namespace UnityEngine
 
         /// <summary>Frames run since the start.</summary>
         public static int frameCount { get; internal set; }
-
-        /// <summary>Kept; the stand-in has no fixed step of its own.</summary>
-        public static float fixedDeltaTime { get; set; } = 0.02f;
-
-        /// <summary>Scaled seconds since the current scene was loaded.</summary>
-        public static float timeSinceLevelLoad => time - Engine.SceneLoadedAt;
     }
 }

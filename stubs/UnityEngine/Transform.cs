@@ -24,24 +24,11 @@ namespace UnityEngine
             set => SetParent(value, true);
         }
 
-        public Transform root => parentValue == null ? this : parentValue.root;
-
         public int childCount => children.Count;
 
         public Transform GetChild(int index) => children[index];
 
         public int GetSiblingIndex() => parentValue == null ? 0 : parentValue.children.IndexOf(this);
-
-        public void SetSiblingIndex(int index)
-        {
-            if (parentValue == null) return;
-            parentValue.children.Remove(this);
-            parentValue.children.Insert(Mathf.Clamp(index, 0, parentValue.children.Count), this);
-        }
-
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
 
         public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
 
@@ -88,11 +75,6 @@ namespace UnityEngine
             for (var t = this; t != null; t = t.parentValue)
                 if (t == p) return true;
             return false;
-        }
-
-        public void DetachChildren()
-        {
-            foreach (var c in children.ToArray()) c.SetParent(null, true);
         }
 
         public Vector3 position
@@ -146,12 +128,6 @@ namespace UnityEngine
             rotation = r;
         }
 
-        public void SetLocalPositionAndRotation(Vector3 p, Quaternion r)
-        {
-            localPosition = p;
-            localRotation = r;
-        }
-
         /// <summary>A point in this transform's space, in the world.</summary>
         public Vector3 TransformPoint(Vector3 p)
         {
@@ -172,10 +148,6 @@ namespace UnityEngine
         public Vector3 TransformDirection(Vector3 d) => rotation * d;
 
         public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
-
-        public Vector3 TransformVector(Vector3 v) => TransformPoint(v) - TransformPoint(Vector3.zero);
-
-        public Vector3 InverseTransformVector(Vector3 v) => InverseTransformPoint(v) - InverseTransformPoint(Vector3.zero);
 
         public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
 
@@ -203,17 +175,5 @@ namespace UnityEngine
             if (relativeTo == Space.Self) localRotation = localRotation * Quaternion.AngleAxis(angle, axis);
             else rotation = Quaternion.AngleAxis(angle, axis) * rotation;
         }
-
-        public void RotateAround(Vector3 point, Vector3 axis, float angle)
-        {
-            var q = Quaternion.AngleAxis(angle, axis);
-            position = point + q * (position - point);
-            rotation = q * rotation;
-        }
-
-        public void Translate(Vector3 t, Space relativeTo = Space.Self)
-            => position += relativeTo == Space.Self ? TransformDirection(t) : t;
-
-        public void Translate(float x, float y, float z, Space relativeTo = Space.Self) => Translate(new Vector3(x, y, z), relativeTo);
     }
 }
