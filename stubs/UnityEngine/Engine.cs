@@ -24,7 +24,6 @@ namespace UnityEngine
         static int? pendingScene;
 
         internal static int ActiveScene;
-        internal static float SceneLoadedAt;
         internal static Action<int> SceneBuilder;
 
         sealed class Messages
@@ -84,7 +83,6 @@ namespace UnityEngine
         internal static void BuildScene(int index)
         {
             ActiveScene = index;
-            SceneLoadedAt = Time.time;
             building++;
             try
             {
@@ -417,14 +415,7 @@ namespace UnityEngine
                 copy.name = original.name + "(Clone)";
                 foreach (var pair in map)
                     if (pair.Key is Component from && !(from is Transform)) CopyFields(from, (Component)pair.Value, map);
-                if (parent != null)
-                {
-                    if (worldPositionStays) copy.transform.SetParent(parent, true);
-                    else
-                    {
-                        copy.transform.SetParent(parent, false);
-                    }
-                }
+                if (parent != null) copy.transform.SetParent(parent, worldPositionStays);
             }
             finally
             {

@@ -245,29 +245,18 @@ namespace UnityEngine
 
         public GUIStyle() { }
 
-        /// <summary>A copy, with states of its own.</summary>
+        /// <summary>A copy, with states and spacings of its own.</summary>
         public GUIStyle(GUIStyle other)
         {
-            font = other.font;
-            fontSize = other.fontSize;
-            fontStyle = other.fontStyle;
-            alignment = other.alignment;
-            wordWrap = other.wordWrap;
-            richText = other.richText;
-            clipping = other.clipping;
-            contentOffset = other.contentOffset;
-            fixedWidth = other.fixedWidth;
-            fixedHeight = other.fixedHeight;
-            stretchWidth = other.stretchWidth;
-            stretchHeight = other.stretchHeight;
+            foreach (var f in typeof(GUIStyle).GetFields()) f.SetValue(this, f.GetValue(other));
             normal = Copy(other.normal); hover = Copy(other.hover); active = Copy(other.active);
             focused = Copy(other.focused); onNormal = Copy(other.onNormal); onHover = Copy(other.onHover);
-            padding = new RectOffset(other.padding.left, other.padding.right, other.padding.top, other.padding.bottom);
-            margin = new RectOffset(other.margin.left, other.margin.right, other.margin.top, other.margin.bottom);
-            name = other.name;
+            padding = Copy(other.padding); margin = Copy(other.margin); border = Copy(other.border); overflow = Copy(other.overflow);
         }
 
         static GUIStyleState Copy(GUIStyleState s) => new GUIStyleState { textColor = s.textColor, background = s.background };
+
+        static RectOffset Copy(RectOffset o) => new RectOffset(o.left, o.right, o.top, o.bottom);
 
         float Size => fontSize > 0 ? fontSize : 13f;
 
