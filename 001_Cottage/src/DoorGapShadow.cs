@@ -72,8 +72,10 @@ namespace Cottage
             Brightness = Mathf.MoveTowards(Brightness, target, Time.deltaTime * 3f);
 
             var enc = st != null ? st.Current : null;
-            // The shadow shows from the end of knocking until the encounter resolves.
-            bool showing = enc != null && enc.Phase != EncounterPhase.Knocking && !enc.Resolved;
+            // The shadow shows while the visitor stands outside, from the silence before the first
+            // knock until the encounter resolves, but not while knocking; a visitor still on the
+            // road casts none, so nothing is painted or read.
+            bool showing = enc != null && enc.Phase != EncounterPhase.Approaching && enc.Phase != EncounterPhase.Knocking && !enc.Resolved;
             if (Time.time >= nextPaint)
             {
                 // Repaints at most 20 times a second, since every paint uploads the whole texture.

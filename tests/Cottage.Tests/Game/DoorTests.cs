@@ -121,6 +121,19 @@ namespace Cottage.Tests.Game
             Do("wait 3");
             Assert.True(Saw("Under the door: the shadow of two feet, shifting from one to the other."));
             Assert.True(State.Current.ObservedShadow);
+            // Late Vašek, still on the road, casts nothing; at the door his feet stand still.
+            NightRunner.Instance.TimeScale = 12f;
+            for (int i = 0; i < 30000 && State.Current?.Visitor.Id != "late_vasek"; i++) Game.Frame();
+            Seen.Clear();
+            while (State.Current.Phase == EncounterPhase.Approaching)
+            {
+                Assert.False(Shows("Under the door"));
+                Game.Frame();
+            }
+            UntilKnock("late_vasek");
+            Do("wait 4");
+            Assert.True(Saw("Under the door: the shadow of two feet. They do not move at all."));
+            Assert.False(Saw("shifting"));
         }
 
         [Theory]
