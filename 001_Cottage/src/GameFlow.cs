@@ -364,7 +364,7 @@ namespace Cottage
             if (!summary) SceneManager.LoadScene(SceneManager.GetActiveScene().buildIndex);
             else if (LastNight && endFocus == 1) Application.Quit();
             else if (LastNight) SceneManager.LoadScene(SceneManager.GetActiveScene().buildIndex);
-            else if (endFocus == 1) SceneManager.LoadScene(SceneManager.GetActiveScene().buildIndex);
+            else if (endFocus == 1) { RecordWantsNextNight(false); SceneManager.LoadScene(SceneManager.GetActiveScene().buildIndex); }
             else NextNight();
         }
 
@@ -635,13 +635,17 @@ namespace Cottage
             else if (EndButton(new Rect(w / 2 - 350, h * 0.84f, 330, 60), "Next night", 0)) NextNight();
             // Indices 0 and 1 must match endFocus in UpdateEndScreen.
             if (!lastNight && EndButton(new Rect(w / 2 + 20, h * 0.84f, 330, 60), "Play the night again", 1))
+            {
+                RecordWantsNextNight(false);
                 SceneManager.LoadScene(SceneManager.GetActiveScene().buildIndex);
+            }
             if (lastNight && EndButton(new Rect(w / 2 + 20, h * 0.84f, 330, 60), "Quit", 1)) Application.Quit();
             EndHint(w, h * 0.84f + 68f);
         }
 
         public void NextNight()
         {
+            RecordWantsNextNight(true);
             // Sandbox runs never touch the save.
             if (!Sandbox && Progress != null)
             {
@@ -652,6 +656,13 @@ namespace Cottage
                 CampaignSave.Save(Progress);
             }
             SceneManager.LoadScene(SceneManager.GetActiveScene().buildIndex);
+        }
+
+        /// <summary>Hands the summary's choice to the playtest log beside this, where the scene has one.</summary>
+        void RecordWantsNextNight(bool yes)
+        {
+            var log = GetComponent<PlaytestLog>();
+            if (log != null) log.RecordWantsNextNight(yes);
         }
 
         /// <summary>The morning's summary line for one event.</summary>

@@ -279,6 +279,9 @@ namespace Cottage.Tests.Game
             var journal = File.ReadAllText(Directory.GetFiles(Path.Combine(Data, "journal")).Single());
             Assert.Contains("Stav hry: Night", journal);
             Assert.Contains("Návštěva skončila: " + first.VisitorId, journal);
+            // The summary's choice is a row of its own.
+            Do("wait 10.5", "press enter", "wait 1", "click Next night", "wait 0.5");
+            Assert.Contains(";next_night;;;yes;", File.ReadAllLines(Path.Combine(Data, "playtest_log.csv")).Last());
         }
     }
 }
