@@ -352,6 +352,12 @@ namespace Cottage.Core {
 
             var resolved = VisitResolved;
             if (resolved != null) resolved(e);
+            // A visit settled by Decide or Ask after dawn ends the night with no tick to follow,
+            // so the dawn it held back is raised here.
+            if (Clock.IsDawn && !dawnRaised) {
+                dawnRaised = true;
+                var dawn = Dawn; if (dawn != null) dawn();
+            }
         }
 
         private void Apply(DoorEncounter e) {

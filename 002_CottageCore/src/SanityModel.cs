@@ -150,9 +150,9 @@ namespace Cottage.Core {
 
         public void Set(float v) { Value = Clamp01(v); }
 
-        /// <summary>One drink in a night; after that it does nothing.</summary>
+        /// <summary>One drink in a night; after that, or once broken, it does nothing.</summary>
         public bool DrinkTea() {
-            if (TeaUsed) return false;
+            if (TeaUsed || Broken) return false;
             TeaUsed = true;
             // Used up even when Value is already 1, and the extra is lost.
             Value = Clamp01(Value + Calming);
@@ -172,8 +172,9 @@ namespace Cottage.Core {
 
         /// <summary>One pipe a night.</summary>
         public bool Smoke() {
-            // Kept apart from tea. Each can be used once in the same night.
-            if (CigaretteUsed) return false;
+            // Kept apart from tea. Each can be used once in the same night, and neither undoes a
+            // breakdown.
+            if (CigaretteUsed || Broken) return false;
             CigaretteUsed = true;
             Value = Clamp01(Value + Calming);
             return true;

@@ -56,6 +56,8 @@ namespace Cottage.Core {
 
         public bool TakeMatch() {
             if (Matches <= 0) return false;
+            // When every match left is damp, the one taken is damp too.
+            if (DampMatches >= Matches) DampMatches--;
             Matches--;
             return true;
         }

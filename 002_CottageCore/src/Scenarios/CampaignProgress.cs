@@ -53,8 +53,9 @@ namespace Cottage.Core.Scenarios {
         }
 
         public void Record(int night, MorningReport r) {
-            // Echo and MissingNext are replaced each night. The counts and the tourist flags only
-            // ever grow.
+            // Night, Echo and MissingNext are replaced each night. The counts and the tourist flags
+            // only ever grow.
+            Night = night;
             Echo = EchoOf(r);
             MissingNext.Clear();
             foreach (var en in r.Entries) {

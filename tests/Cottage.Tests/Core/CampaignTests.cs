@@ -125,6 +125,7 @@ namespace Cottage.Tests.Core
             r.Entries.Add(new MorningEntry { VisitorId = "false_karel", Outcome = Outcome.Circled });
             var p = new CampaignProgress { Seed = 7, ChoppedLogs = 3 };
             p.Record(2, r);
+            Assert.Equal(2, p.Night);
             Assert.Equal(NightEcho.LetIn | NightEcho.Froze | NightEcho.TurnedAway | NightEcho.Circled, p.Echo);
             Assert.Equal(1, p.HumansFrozen);
             Assert.Equal(2, p.CreaturesLetIn);

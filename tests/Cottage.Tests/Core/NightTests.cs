@@ -96,6 +96,10 @@ namespace Cottage.Tests.Core
             m.Shock(0.5f, SanityCause.Gust);                                 // below the floor it takes nothing
             Assert.Equal(0.03f, m.Value);
             Assert.Equal(0f, m.Ledger.Of(SanityCause.Gust));
+            m.Set(0f);                                                       // broken, nothing calms it back
+            Assert.False(m.DrinkTea());
+            Assert.False(m.Smoke());
+            Assert.True(m.Broken);
         }
 
         [Fact]
@@ -153,6 +157,15 @@ namespace Cottage.Tests.Core
             while (!s.Over) s.Tick(0.5f, false);
             Assert.Single(s.Report.Entries);
             Assert.Equal(1, dawns);
+
+            // Sent away at the door after dawn, with no tick to follow, the visit still gives way to dawn.
+            s = new NightState(cfg);
+            s.Dawn += () => dawns++;
+            while (s.Current == null || !s.Current.CanInteract) s.Tick(0.5f, false);
+            Assert.True(s.Clock.IsDawn);
+            Assert.True(s.Decide(Decision.Refuse));
+            Assert.True(s.Over);
+            Assert.Equal(2, dawns);
         }
 
         [Theory]
