@@ -158,7 +158,7 @@ namespace Cottage
             else
             {
                 // Inactive doors are not considered.
-                var door = UnityEngine.Object.FindObjectsByType<LockedDoor>(FindObjectsInactive.Exclude);
+                var door = UnityEngine.Object.FindObjectsByType<LockedDoor>(FindObjectsInactive.Exclude, FindObjectsSortMode.None);
                 if (door.Length > 0) cellar = door[0].transform;
             }
             // Integer Range excludes its upper bound; the +1 makes the wave length inclusive, 4 to

@@ -34,7 +34,7 @@ namespace Cottage
         private float nextDog;
         private float windLevel = 1f, windTarget = 1f;
         private NightRunner night;
-        private bool hooked;
+        private NightState hooked;
 
         private void Start()
         {
@@ -49,8 +49,8 @@ namespace Cottage
             nextDog     = Time.time + Random.Range(20f, 45f);
             if (Player) lastStepPos = Player.position;
             nextCrackle  = Time.time + Random.Range(30f, 60f);
-            // Hook may run from the event or at once if a night is already running; the hooked
-            // flag keeps it from subscribing twice.
+            // Hook may run from the event or at once if a night is already running; hooked keeps it
+            // from subscribing twice to the same night.
             if (night)
             {
                 night.NightStarted += Hook;
@@ -60,8 +60,8 @@ namespace Cottage
 
         private void Hook()
         {
-            if (hooked || night.State == null) return;
-            hooked = true;
+            if (night.State == null || hooked == night.State) return;
+            hooked = night.State;
             var s = night.State;
             // This lambda cannot be unsubscribed, so hooked is what keeps one Visit per encounter.
             s.VisitStarted      += e => StartCoroutine(Visit(e));

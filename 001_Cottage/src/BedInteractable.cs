@@ -69,8 +69,9 @@ namespace Cottage
 
         public override void Use()
         {
-            // Keeps a second Sleep coroutine from running alongside the first.
-            if (Asleep || FirstPersonController.InputBlocked)
+            // Keeps a second Sleep coroutine from running alongside the first, also in the
+            // seconds of control before a false awakening.
+            if (Asleep || sleeping != null || FirstPersonController.InputBlocked)
             {
                 return;
             }
@@ -108,8 +109,13 @@ namespace Cottage
                 return;
             }
 
-            StartCoroutine(Sleep());
+            sleeping = StartCoroutine(Sleep());
         }
+
+        /// <summary>The running sleep, from lying down to the last waking.</summary>
+        Coroutine sleeping;
+        /// <summary>The night's speed while the sleeping one runs, to hand back however the sleep ends.</summary>
+        float? wakeScale;
 
         IEnumerator Sleep()
         {
@@ -132,9 +138,9 @@ namespace Cottage
             }
             fade = 1f;
 
-            // Restored below however the wait ends, so the night runs at its old speed once he is
-            // awake.
-            float prevScale = Night.TimeScale;
+            // Restored below however the wait ends, or in OnDisable if the bed is switched off during
+            // it, so the night runs at its old speed once he is awake.
+            wakeScale = Night.TimeScale;
             Night.TimeScale = TimeScaleAsleep;
             bool knocked = false, dawn = false, bang = false;
             startled = false;
@@ -166,7 +172,8 @@ namespace Cottage
                 t += Time.deltaTime;
             }
 
-            Night.TimeScale = prevScale;
+            Night.TimeScale = wakeScale.Value;
+            wakeScale = null;
 
             // What happens while he sleeps: a nightmare (less likely with the knife under the pillow
             // and the keyhole plugged), or steps going round the house.
@@ -266,7 +273,7 @@ namespace Cottage
                 dream = null;
                 // The room is changed while the screen is black, so it is already altered when the
                 // fade lifts.
-                foreach (var cloth in FindObjectsByType<MirrorCloth>(FindObjectsInactive.Exclude))
+                foreach (var cloth in FindObjectsByType<MirrorCloth>(FindObjectsInactive.Exclude, FindObjectsSortMode.None))
                 {
                     cloth.Slip();
                 }
@@ -293,6 +300,7 @@ namespace Cottage
                 Subtitles.Show("Was that waking up? The mirrors are bare. The clock is silent.", 5f);
                 GameJournal.Note("Falešné probuzení.");
             }
+            sleeping = null;
         }
         bool falseWakeDone;
 
@@ -305,8 +313,11 @@ namespace Cottage
 
         void OnDisable()
         {
-            // Disabling stops the coroutine, which would leave the static sleep flag and the input
-            // block set. Clearing them hands control back.
+            // Disabling stops the coroutine, which would leave the static sleep flag, the input
+            // block and the sleeping night's speed set. Clearing them hands control back.
+            sleeping = null;
+            if (wakeScale != null && Night != null) Night.TimeScale = wakeScale.Value;
+            wakeScale = null;
             if (Asleep)
             {
                 Asleep = false;

@@ -35,7 +35,7 @@ namespace Cottage
 
         void Start()
         {
-            mirrors.AddRange(FindObjectsByType<MirrorCloth>(FindObjectsInactive.Exclude));
+            mirrors.AddRange(FindObjectsByType<MirrorCloth>(FindObjectsInactive.Exclude, FindObjectsSortMode.None));
             bed = FindFirstObjectByType<GrandmaBed>();
             chalk = FindFirstObjectByType<ChalkMark>();
         }

@@ -206,8 +206,8 @@ namespace Cottage
 
         void RestoreVisual()
         {
-            // With no parent captured in Awake, nothing is restored, not even homePos.
-            if (Visual == null || visualParent == null) return;
+            // A visual with no parent in the scene goes back to the scene root.
+            if (Visual == null) return;
             Visual.transform.SetParent(visualParent, false);
             Visual.transform.localPosition = visualPos;
             Visual.transform.localRotation = visualRot;

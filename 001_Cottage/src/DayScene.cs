@@ -95,6 +95,8 @@ namespace Cottage
 
             snow = Snowfall(go.transform);
 
+            // An intro run before is forgotten, so the drift starts again from its first point.
+            introStarted = false; introT = introShown = 0f;
             // Unscaled time keeps the drift and the crows running even when Time.timeScale is
             // zero.
             t0 = Time.unscaledTime;
@@ -113,6 +115,8 @@ namespace Cottage
             SetNight(1f);
             if (playerCam != null) { playerCam.enabled = true; playerCam.tag = "MainCamera"; }
             if (playerEars != null) playerEars.enabled = true;
+            // The snow's material and flake texture were made for this camera and outlive it.
+            if (snow != null) { var m = snow.GetComponent<ParticleSystemRenderer>().sharedMaterial; Destroy(m.mainTexture); Destroy(m); snow = null; }
             if (cam != null) Destroy(cam.gameObject);
             // Clearing cam makes Active false and stops Update, because Destroy only takes effect
             // at the end of the frame.

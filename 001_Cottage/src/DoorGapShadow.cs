@@ -98,6 +98,7 @@ namespace Cottage
                         ? "Under the door: the shadow of two feet. They do not move at all."
                         : "Under the door: the shadow of two feet, shifting from one to the other.", 5f);
             }
+            else lookTime = 0f;
         }
 
         void Paint(float bright, VisitorDef visitor, float t)

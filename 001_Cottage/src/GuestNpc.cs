@@ -127,13 +127,15 @@ namespace Cottage
             // Za dnem ho nechceme vidět ani slyšet – zůstane jeho poslední pozice.
             var gf = GameFlow.Instance;
             // Outside the night the body and talk trigger are hidden, and walking pauses because
-            // of the return.
+            // of the return; back in the night both show again.
             if (Visitor != null && gf != null && gf.State != FlowState.Night)
             {
                 if (body != null) body.gameObject.SetActive(false);
                 talk.enabled = false;
                 return;
             }
+            if (body != null && !body.gameObject.activeSelf) body.gameObject.SetActive(true);
+            if (Arrived && !talk.enabled) talk.enabled = true;
             if (Visitor == null || path == null) return;
             // Špatný host se v pozdní části noci vrátí do síně ke dveřím.
             if (Wrong && Arrived && !wrongWalk && nr.State.Clock.Progress >= wrongAt)
@@ -172,9 +174,9 @@ namespace Cottage
                 {
                     // At WalkSpeed 0.9 there is one step about every 0.67 s.
                     nextStep = Time.time + 0.6f / WalkSpeed;
-                    // Steps sound like snow only on the first 1.5 m of the path and at ground
-                    // height.
-                    bool onPaving = pos.y > 0.05f || t > 1.5f;  // na podlaze dřevo, venku sníh
+                    // Steps sound like snow only on the first 1.5 m of the way in and at ground
+                    // height; the walk back to the door is indoors all the way.
+                    bool onPaving = wrongWalk || pos.y > 0.05f || t > 1.5f;  // na podlaze dřevo, venku sníh
                     Sfx.PlayAt(Sfx.Variant(onPaving ? "step_wood_" : "step_snow_", 5), pos, 0.55f, Random.Range(0.9f, 1.05f), 14, 0);
                 }
                 // A path with a single point gives total 0, so the guest arrives on the first

@@ -48,7 +48,7 @@ namespace Cottage
         /// Only targets active at Start are collected.
         /// </summary>
         private void Start()
-            => targets.AddRange(FindObjectsByType<GustTarget>(FindObjectsInactive.Exclude));
+            => targets.AddRange(FindObjectsByType<GustTarget>(FindObjectsInactive.Exclude, FindObjectsSortMode.None));
 
         /// <summary>Okno/dveře zavřeny ⇒ už nejsou povolené.</summary>
         public static void Closed(GustTarget t)

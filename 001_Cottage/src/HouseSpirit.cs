@@ -72,9 +72,9 @@ namespace Cottage
         {
             var R = NightRunner.Instance;
             if (R == null || R.State == null) return;
-            // Subscribes whenever the runner's state object changes. This happens before the
-            // Running check, so visits are heard even while paused.
-            if (hooked != R.State) { hooked = R.State; hooked.VisitStarted += OnVisit; }
+            // Subscribes whenever the runner's state object changes, and lets go of the one before.
+            // This happens before the Running check, so visits are heard even while paused.
+            if (hooked != R.State) { if (hooked != null) hooked.VisitStarted -= OnVisit; hooked = R.State; hooked.VisitStarted += OnVisit; }
             var s = R.State;
             if (!R.Running || s.Over || !s.Config.HouseSpirit) return;
 

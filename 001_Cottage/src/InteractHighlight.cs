@@ -83,8 +83,8 @@ namespace Cottage
                 // Interactables and renderers added later are picked up within Refresh seconds,
                 // 1.5 by default.
                 nextRefresh = Time.time + Refresh;
-                all = FindObjectsByType<Interactable>(FindObjectsInactive.Exclude);
-                sceneRenderers = FindObjectsByType<Renderer>(FindObjectsInactive.Exclude);
+                all = FindObjectsByType<Interactable>(FindObjectsInactive.Exclude, FindObjectsSortMode.None);
+                sceneRenderers = FindObjectsByType<Renderer>(FindObjectsInactive.Exclude, FindObjectsSortMode.None);
             }
             Vector3 eye = cam.transform.position;
             var focus = PlayerInteractor.Focus;

@@ -63,10 +63,10 @@ namespace Cottage
 
         void Start()
         {
-            mirrors.AddRange(FindObjectsByType<MirrorCloth>(FindObjectsInactive.Exclude));
+            mirrors.AddRange(FindObjectsByType<MirrorCloth>(FindObjectsInactive.Exclude, FindObjectsSortMode.None));
             bed = FindFirstObjectByType<GrandmaBed>();
             chalk = FindFirstObjectByType<ChalkMark>();
-            gusts = FindObjectsByType<GustTarget>(FindObjectsInactive.Exclude);
+            gusts = FindObjectsByType<GustTarget>(FindObjectsInactive.Exclude, FindObjectsSortMode.None);
         }
 
         /// <summary>Seconds the condition has held; &lt;0 = not holding. The timer drops when it stops.</summary>
@@ -141,6 +141,7 @@ namespace Cottage
             {
                 Held("open", open); Held("mirror", hasMirror); Held("clock", paused);
                 Held("bed", wrinkled); Held("chalk", faded);
+                Held("lamp full", ns.Light.LampLit && !ns.Light.Dimmed);
                 return;
             }
 

@@ -22,10 +22,11 @@ namespace Cottage
         Material mat;
         AudioSource rustle;
         /// <summary>
-        /// hooked means the night state's event has been subscribed once. seen means she has been
-        /// looked at for over half a second.
+        /// hooked is the night state whose event is subscribed. seen means she has been looked at
+        /// for over half a second during this pass.
         /// </summary>
-        bool hooked, seen;
+        NightState hooked;
+        bool seen;
 
         void Start()
         {
@@ -48,8 +49,8 @@ namespace Cottage
         void Update()
         {
             var runner = NightRunner.Instance;
-            if (hooked || runner == null || runner.State == null) return;
-            hooked = true;
+            if (runner == null || runner.State == null || hooked == runner.State) return;
+            hooked = runner.State;
             // Each pass raised by the night state runs as its own coroutine on this component.
             runner.State.KlekanicePassed += atWindow => StartCoroutine(Pass(atWindow));
         }
@@ -65,6 +66,7 @@ namespace Cottage
 
             if (atWindow && Figure != null)
             {
+                seen = false;
                 Figure.gameObject.SetActive(true);
                 SetAlpha(0f);
                 if (rustle != null) rustle.transform.position = Figure.position + Vector3.up * 0.3f;

@@ -26,6 +26,7 @@ namespace Cottage
             public Action Activate;          // Enter/A on a button, a click on a row
             public Action<int> Change;       // ◀/▶: a boolean (0/1), a choice of an option, a click into a slider
             public float  Fill = -1f;        // if ≥ 0, it's drawn as a bar (the volume/brightness/sensitivity slider)
+            public int    Steps;             // a slider's steps from one end of the bar to the other
         }
 
         public Page Current { get; private set; }
@@ -228,7 +229,7 @@ namespace Cottage
         private void Slider(string label, float v, float min, float max, float step, Action<float> set, Func<float, string> fmt)
             => items.Add(new Item
             {
-                Label = label, Value = fmt(v), Fill = Mathf.InverseLerp(min, max, v),
+                Label = label, Value = fmt(v), Fill = Mathf.InverseLerp(min, max, v), Steps = Mathf.RoundToInt((max - min) / step),
                 Change = d => set(Mathf.Clamp(Mathf.Round((v + d * step) / step) * step, min, max))
             });
 
@@ -456,9 +457,10 @@ namespace Cottage
                         {
                             float f = (e.mousePosition.x - bar.x) / bar.width;
                             // The gap between the click and the current fill becomes a count of
-                            // single steps, at 20 steps per bar width. For example, fill .5
-                            // clicked at .8 gives round(.3 × 20) = 6 steps up.
-                            int guard = UnityEngine.Mathf.RoundToInt((f - it.Fill) * 20);
+                            // single steps, at the slider's own steps per bar width. For example,
+                            // the volume's 20 steps, fill .5 clicked at .8, give round(.3 × 20) = 6
+                            // steps up.
+                            int guard = UnityEngine.Mathf.RoundToInt((f - it.Fill) * it.Steps);
                             // Each step needs a rebuild and a fresh item, because the old Change
                             // closure still holds the value from before the step.
                             for (int k = 0; k < Math.Abs(guard); k++) { it.Change(System.Math.Sign(guard)); Build(); it = items[i]; }

@@ -332,7 +332,7 @@ namespace Cottage
                 bodyStyle.fontSize = size;
                 float totalAt = 0f;
                 foreach (var line in p.Lines)
-                    totalAt += bodyStyle.CalcHeight(new GUIContent("– " + Loc.T(line)), w - 90f) + 10f;
+                    totalAt += bodyStyle.CalcHeight(new GUIContent((p.Foreign ? "" : "– ") + Loc.T(line)), w - 90f) + 10f;
                 if (totalAt <= avail) break;
             }
 

@@ -56,7 +56,7 @@ namespace Cottage
                 }
                 if (h.distance < best) { best = h.distance; hit = h; solid = true; }
             }
-            if (!solid && trigger) { hit = t; return true; }
+            if (trigger && (!solid || bestTrigger < best)) { hit = t; return true; }
             return solid;
         }
 
@@ -138,7 +138,10 @@ namespace Cottage
                 return;
             }
 
-            // Example: HoldSeconds 1.5 at 60 fps takes about 90 held frames.
+            // Example: HoldSeconds 1.5 at 60 fps takes about 90 held frames. A hold built on
+            // another prop starts again from zero.
+            if (current != heldOn) held = 0f;
+            heldOn = current;
             held = holding ? held + Time.deltaTime : 0f;
             // The hand reaches out while the hold builds.
             if (held > 0f) PlayerHands.Reach(0.2f);
@@ -155,6 +158,8 @@ namespace Cottage
         private const float LampPutDownSeconds = 0.6f;
 
         private Transform body;
+        /// <summary>The prop the hold in held was built on.</summary>
+        private Interactable heldOn;
         private bool canPlaceLamp;
         private Vector3 placePoint;
 
@@ -296,9 +301,10 @@ namespace Cottage
                 GUI.Label(r, content, caption);
                 by -= bh + between * 2 + 8f;
             }
-            // Back to the 20 that Styles set, because the lamp hint and the notebook hint built
-            // from caption are drawn before this next frame.
+            // Back to the 20 and the colour that Styles set, because the lamp hint and the notebook
+            // hint built from caption are drawn before this next frame.
             caption.fontSize = 20;
+            caption.normal.textColor = new Color(0.9f, 0.9f, 0.85f);
         }
 
     }

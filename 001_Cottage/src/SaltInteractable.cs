@@ -50,7 +50,7 @@ namespace Cottage
             }
         }
 
-        private bool hooked;
+        private Cottage.Core.NightState hooked;
         private void Update()
         {
             var night = Night;
@@ -59,11 +59,12 @@ namespace Cottage
                 if (Line != null) Line.enabled = false;
                 return;
             }
-            if (!hooked)
+            if (hooked != night.State)
             {
-                // Hooked once, on the first frame a state exists.
-                hooked = true;
-                night.State.SaltScattered += Scattered;
+                // Hooked on the first frame each state exists, and let go of the one before.
+                if (hooked != null) hooked.SaltScattered -= Scattered;
+                hooked = night.State;
+                hooked.SaltScattered += Scattered;
             }
             if (Line != null) Line.enabled = night.State.SaltOnThreshold;
         }

@@ -127,9 +127,11 @@ namespace Cottage
             var target = encounter ? Pick(enc.Visitor.LookId, out npcBreath) : null;
             if (target != active)
             {
-                // The leaving body stays visible so Leave can finish its walk.
+                // The leaving body stays visible so Leave can finish its walk, unless the new
+                // encounter is played by that same body: then its walk away ends here.
                 if (active != null && active != leaving) active.gameObject.SetActive(false);
                 active = target;
+                if (active == leaving) leaving = null;
                 if (active != null)
                 {
                     active.gameObject.SetActive(true);

@@ -220,7 +220,13 @@ namespace Cottage.Tests.Game
         {
             StartNightOf(5);
             Do("goto Bed", "press e");
+            // Awake for a moment before the false awakening, lying down again starts no second sleep.
+            Until(() => !BedInteractable.Asleep, 30f);
+            Do("press e");
             Until(() => Saw("Was that waking up?"), 40f);
+            Assert.Single(Seen, s => s.Contains("You lie down in your clothes."));
+            Do("wait 1");
+            Assert.False(BedInteractable.Asleep);
             Assert.All(UnityEngine.Object.FindObjectsByType<MirrorCloth>(FindObjectsSortMode.None), c => Assert.False(c.Covered));
             Assert.True(Night.Clock.Halted);
             var bed = Find<GrandmaBed>("GrandmaBed");

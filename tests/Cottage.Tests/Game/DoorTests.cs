@@ -1,4 +1,5 @@
 using Cottage.Core;
+using Cottage.Core.Scenarios;
 using UnityEngine;
 using Xunit;
 
@@ -145,6 +146,8 @@ namespace Cottage.Tests.Game
             ContinueNight(4, p => p.Seed = 3);
             if (salt)
             {
+                // The runner begins the night again on a new state, which the salt must follow.
+                NightRunner.Instance.StartNight(State.Config);
                 Do("goto Salt", "hold e 1.6");
                 Assert.True(Saw("You pour a thin line of salt across the threshold."));
             }
@@ -170,6 +173,13 @@ namespace Cottage.Tests.Game
             Assert.Equal(Outcome.WentHome, State.Report.Entries[0].Outcome);
             Assert.Equal(0, State.Supplies.Bread);
             Assert.False(DoorInteractable.AtDoor);
+
+            // He walks home; another visit played by his figure comes up the road meanwhile and keeps it.
+            State.Config.Visits.Insert(1, new ScheduledVisit { Hour = State.Clock.Hour, Visitor = NightTwo.Vasek() });
+            Do("wait 12");
+            var figure = Object.FindFirstObjectByType<VisitorPresence>().Active;
+            Assert.Equal("Figure_Vasek", figure.name);
+            Assert.True(figure.gameObject.activeSelf);
         }
 
         [Fact]

@@ -40,6 +40,15 @@ namespace Cottage.Tests.Game
             Assert.Equal(1, Night.Supplies.Logs);
             Assert.Equal(1, Night.Heat.LogsInStove);
             Assert.True(Saw("The log thuds into the fire."));
+
+            // A prop with no prompt and only a trigger volume, nearer than the stove, takes the aim.
+            var eye = Camera.main.transform;
+            var box = new GameObject("Mark").AddComponent<BoxCollider>();
+            (box.isTrigger, box.size) = (true, Vector3.one * 0.2f);
+            box.transform.position = eye.position + eye.forward * 0.5f;
+            var mark = box.gameObject.AddComponent<GrandmaBed>();
+            Do("wait 0.1");
+            Assert.Same(mark, PlayerInteractor.Focus);
         }
 
         [Fact]

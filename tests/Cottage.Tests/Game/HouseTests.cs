@@ -50,6 +50,24 @@ namespace Cottage.Tests.Game
             Assert.False(pile.GetChild(1).gameObject.activeSelf);
             Do("goto CleanShawl", "wait 0.2");
             Assert.False(Shows("Take her shawl"));
+
+            // A thing whose look has no parent in the scene is scattered again whole, off the hand.
+            var go = new GameObject("CleanScarf");
+            go.SetActive(false);
+            go.transform.SetPositionAndRotation(shawl.transform.position, shawl.transform.rotation);
+            go.AddComponent<BoxCollider>().size = new Vector3(0.4f, 0.25f, 0.4f);
+            var scarf = go.AddComponent<CleanupItem>();
+            (scarf.Index, scarf.PromptText, scarf.Memory) = (6, "Take her scarf", "Her scarf.");
+            scarf.Visual = GameObject.CreatePrimitive(PrimitiveType.Cube);
+            Object.DestroyImmediate(scarf.Visual.GetComponent<Collider>());
+            scarf.Visual.transform.position = go.transform.position;
+            go.SetActive(true);
+            Do("goto CleanScarf", "hold e 1", "goto Crate", "press e");
+            Assert.True(scarf.Done);
+            scarf.ScatterTo(null);
+            Assert.Null(scarf.Visual.transform.parent);
+            Assert.Equal(Vector3.one, scarf.Visual.transform.localScale);
+            Assert.Equal(go.transform.position, scarf.Visual.transform.position);
         }
 
         [Fact]
