@@ -37,9 +37,9 @@ public static class Campaign
     public static string MorningDate(int night) => Dates[Clamp(night)];
 
     /// <summary>Ranní ozvěny minulé noci, nejvýš MaxEchoLines řádků.</summary>
-    public static System.Collections.Generic.List<string> EchoLines(NightEcho echo)
+    public static List<string> EchoLines(NightEcho echo)
     {
-        var o = new System.Collections.Generic.List<string>();
+        var o = new List<string>();
         // Checks run in a fixed priority order, and only the first MaxEchoLines flags that are set
         // produce lines. For example, LetIn | Watched | Kind yields only the LetIn and Watched
         // lines. Reordering these blocks changes which echoes survive.
@@ -158,7 +158,7 @@ public static class Campaign
     /// <summary>Úvod noci s ozvěnami minulé noci vloženými za první řádek (od noci 2).</summary>
     public static string[] Intro(int night, CampaignProgress p)
     {
-        var o = new System.Collections.Generic.List<string>(Intro(night));
+        var o = new List<string>(Intro(night));
         // Night 1 and a null progress get the plain intro with no echoes.
         if (null == p || Clamp(night) <= 1) { return o.ToArray(); }
         // Echoes go right after the date line. Math.Min keeps the index valid even if the intro
@@ -244,10 +244,10 @@ public static class Campaign
                 {
                     // One draw decides the order, so night 6 always has exactly one real Vašek and
                     // one false one, one early and one late.
-                    bool haveAVasek = Half(rng);
-                    Slot(c, rng, 19.5f, haveAVasek ? NightTwo.Vasek() : FalseVasekLearned());
+                    bool realVasekFirst = Half(rng);
+                    Slot(c, rng, 19.5f, realVasekFirst ? NightTwo.Vasek() : FalseVasekLearned());
                     Slot(c, rng, 23f, Gamekeeper());
-                    Slot(c, rng, 27.5f, haveAVasek ? FalseVasekLearned() : NightTwo.Vasek());
+                    Slot(c, rng, 27.5f, realVasekFirst ? FalseVasekLearned() : NightTwo.Vasek());
                     // Pepík is appended after the 27.5 visit, which also leaves the list out of
                     // hour order.
                     if (Half(rng)) { Slot(c, rng, 21f, Pepik()); }
@@ -385,7 +385,7 @@ public static class Campaign
         // question never appears without it.
         if (n >= 3) { c.Questions.Add(AskDrink); }
         // Znalosti z minulých nocí.
-        if (n >= 2) { c.Knowledge.Add("vasek_dog_brok"); c.Knowledge.Add("roof_fixed_by_gamekeeper"); c.Knowledge.Add("tourist_on_ridge"); }
+        if (n >= 2) { c.Knowledge.Add(NightTwo.KnowsDogName); c.Knowledge.Add(NightTwo.KnowsRoof); c.Knowledge.Add(NightTwo.KnowsTourist); }
         if (n >= 3) { c.Knowledge.Add(KnowsDrink); }
         // Forest calls begin on night 3. Their hours are only starting points, because Create may
         // jitter them.
