@@ -113,8 +113,8 @@ namespace Cottage.Core
 
             // Only a burning stove warms quickly, at 0.06/s. Otherwise a 0 °C room drains
             // 0.0045/s, taking full warmth to zero in about 222 s.
-            float bodyTarget = nearStove && Burning ? 0.06f : (RoomTemp - NeutralTemp) * BodyRate;
-            BodyWarmth = Clamp01(BodyWarmth + bodyTarget * dt);
+            float bodyChange = nearStove && Burning ? 0.06f : (RoomTemp - NeutralTemp) * BodyRate;
+            BodyWarmth = Clamp01(BodyWarmth + bodyChange * dt);
         }
 
         void IgniteNext()

@@ -32,11 +32,11 @@ namespace Cottage.Core {
         public int TakeDoorstepLogs() {
             // The logs go to the caller, not into Supplies. The event is read into a local first
             // so that a handler removed in between cannot leave a null to be invoked.
-            int l = DoorstepLogs;
+            int logs = DoorstepLogs;
             DoorstepLogs = 0;
             var changed = DoorstepChanged;
             if (changed != null) changed();
-            return l;
+            return logs;
         }
 
         public string DoorstepLetter;
@@ -235,7 +235,7 @@ namespace Cottage.Core {
             if (!klekaniceDone && Config.KlekaniceHour >= 0f && Clock.Hour >= Config.KlekaniceHour) {
                 klekaniceDone = true;
                 Report.KlekaniceAtWindow = LightVisibleOutside;
-                var kk = KlekanicePassed; if (kk != null) kk(Report.KlekaniceAtWindow);
+                var passed = KlekanicePassed; if (passed != null) passed(Report.KlekaniceAtWindow);
             }
 
             // At most one visit starts per tick. A visit whose hour has passed waits until the
@@ -365,7 +365,7 @@ namespace Cottage.Core {
             // Opening always costs DoorOpenChill and spends any salt on the step, real or false.
             if (e.DoorWasOpened) {
                 Heat.ChillRoom(DoorOpenChill);
-                if (SaltOnThreshold) { SaltOnThreshold = false; var sc = SaltScattered; if (sc != null) sc(); }
+                if (SaltOnThreshold) { SaltOnThreshold = false; var scattered = SaltScattered; if (scattered != null) scattered(); }
             }
 
             switch (e.Outcome) {

@@ -37,18 +37,18 @@ namespace Cottage.Core.Scenarios {
             // Flags combine. Kind is given only when no other flag was raised.
             var e = NightEcho.None;
             if (r == null) return e;
-            bool homeAMark = false;
+            bool kindness = false;
             foreach (var en in r.Entries) {
                 if (en.Outcome == Outcome.Harmed) e |= NightEcho.LetIn;
                 if (en.Outcome == Outcome.Froze) e |= NightEcho.Froze;
                 if (en.Outcome == Outcome.Circled) e |= NightEcho.Circled;
                 // Only a human sent home counts as turned away.
                 if (en.WasHuman && en.Outcome == Outcome.WentHome) e |= NightEcho.TurnedAway;
-                if (en.Outcome == Outcome.BroughtWood || en.Outcome == Outcome.Helped) homeAMark = true;
+                if (en.Outcome == Outcome.BroughtWood || en.Outcome == Outcome.Helped) kindness = true;
             }
             if (r.WindowWatched) e |= NightEcho.Watched;
             if (r.HejkalCircles) e |= NightEcho.Hejkal;
-            if (e == NightEcho.None && homeAMark) e = NightEcho.Kind;   // a kindness lands even on a quiet night
+            if (e == NightEcho.None && kindness) e = NightEcho.Kind;   // a kindness lands even on a quiet night
             return e;
         }
 
