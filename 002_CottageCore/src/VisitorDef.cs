@@ -110,7 +110,5 @@ namespace Cottage.Core {
 
         public List<VisitorAnswer> Answers = new List<VisitorAnswer>();
         public List<string> GuestLines = new List<string>();
-        public VisitorDef() {
-        }
     }
 }

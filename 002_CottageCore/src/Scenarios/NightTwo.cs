@@ -183,7 +183,7 @@ namespace Cottage.Core.Scenarios
             // 960 real seconds is 16 minutes for the whole night, and the kerosene's 480 seconds
             // covers half of that. Hours run on past 24 instead of wrapping, so the timeline keeps
             // rising: 24.5 is half past midnight, 26.5 is 02:30 and 28 is 04:00.
-            var cfg = new NightConfig
+            return new NightConfig
             {
                 Night = 2,
                 RealSeconds = 960f,
@@ -218,7 +218,6 @@ namespace Cottage.Core.Scenarios
                     new ForestCall { Hour = 28f, Line = "Jan! Jan, help me!" },
                 },
             };
-            return cfg;
         }
     }
 }
