@@ -203,8 +203,8 @@ namespace Cottage
             {
                 // Relies on Digit1–Digit9 and Numpad1–Numpad9 being consecutive in the Key enum.
                 // The lowest number pressed wins.
-                var key = Kb[(Key)(Key.Digit1 + n)];
-                var pad = Kb[(Key)(Key.Numpad1 + n)];
+                var key = Kb[Key.Digit1 + n];
+                var pad = Kb[Key.Numpad1 + n];
                 if ((key != null && key.wasPressedThisFrame) || (pad != null && pad.wasPressedThisFrame))
                     return n;
             }

@@ -41,8 +41,8 @@ namespace Cottage
                 spillMat = new Material(unlit);
                 spillMat.SetTexture("_BaseMap", tex); spillMat.mainTexture = tex;
                 spillMat.SetFloat("_Surface", 1f); spillMat.SetFloat("_Blend", 2f);
-                spillMat.SetFloat("_SrcBlend", (float)UnityEngine.Rendering.BlendMode.One);
-                spillMat.SetFloat("_DstBlend", (float)UnityEngine.Rendering.BlendMode.One);
+                spillMat.SetFloat("_SrcBlend", (float)BlendMode.One);
+                spillMat.SetFloat("_DstBlend", (float)BlendMode.One);
                 spillMat.SetFloat("_ZWrite", 0f);
                 spillMat.EnableKeyword("_SURFACE_TYPE_TRANSPARENT");
                 spillMat.SetOverrideTag("RenderType", "Transparent");

@@ -236,7 +236,7 @@ namespace Cottage
             // Unlike AtDoor, this also counts looking at the door, so it can be opened without
             // stepping up first.
             bool atDoor = AtDoor
-                || PlayerInteractor.Focus == (Interactable)this;  // když prompt svítí, musí jít i otevřít
+                || PlayerInteractor.Focus == this;  // když prompt svítí, musí jít i otevřít
 
             // Host zmizel (ticho, odešel, vyřešen jinak) – nestůj u prázdných dveří.
             if (AtDoor && (enc == null || !enc.CanInteract))

@@ -48,7 +48,7 @@ namespace Cottage
         // The skybox set when morning comes.
         public Material MorningSky;
         public Renderer[] NightGlow;
-        public Cottage.Core.Scenarios.CampaignProgress Progress { get; private set; }
+        public CampaignProgress Progress { get; private set; }
         /// <summary>
         /// Falls back to night 2 when there is no progress.
         /// </summary>
@@ -102,7 +102,7 @@ namespace Cottage
 
         DayScene day;
         Menus menus;
-        Cottage.Core.Scenarios.Ending ending;
+        Ending ending;
         /// <summary>The last frame a pause press was already spent closing something else.</summary>
         static int backConsumedFrame = -1;
 

@@ -66,9 +66,9 @@ namespace Cottage
                     // ruled lines
                     if (lines)
                     {
-                        float lineStep = 32f;
+                        int lineStep = 32;
                         // Two-pixel rules every 32 rows, skipped below y = 40.
-                        if (y > 40 && (y % (int)lineStep) < 2) col = Color.Lerp(col, new Color(0.45f, 0.55f, 0.68f), 0.35f);
+                        if (y > 40 && (y % lineStep) < 2) col = Color.Lerp(col, new Color(0.45f, 0.55f, 0.68f), 0.35f);
                         // red margin
                         if (x > 58 && x < 61) col = Color.Lerp(col, new Color(0.75f, 0.25f, 0.22f), 0.45f);
                     }

@@ -158,7 +158,7 @@ namespace Cottage
                 // Checked before opening, since appending creates the file; the header is written
                 // only into a new file.
                 bool fresh = !System.IO.File.Exists(FilePath);
-                using (var w = new System.IO.StreamWriter(FilePath, true, System.Text.Encoding.UTF8))
+                using (var w = new System.IO.StreamWriter(FilePath, true, Encoding.UTF8))
                 {
                     if (fresh) w.WriteLine("session;visit;visitor;kind;decision;outcome;s_knock_to_door;s_at_door;hesitated_10s;questions;s_knock_to_window;lamp_shadow;knocks;salt_on_threshold;curtains_drawn;pushed_on_door;door_forced;language;mode");
                     w.WriteLine(line);

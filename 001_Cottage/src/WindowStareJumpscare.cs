@@ -18,8 +18,8 @@ namespace Cottage
         public float EarliestProgress = 0.30f;
         public float RunSpeed = 8.5f;
         /// <summary>Materiál postavy, když není zadaná šablona.</summary>
-        public UnityEngine.Material FigureMaterial;
-        public UnityEngine.GameObject FigureTemplate;
+        public Material FigureMaterial;
+        public GameObject FigureTemplate;
         /// <summary>
         /// Both the figure behind the player and the field walker are made here, so a template
         /// changes both.
