@@ -131,8 +131,8 @@ namespace Cottage
             vapourMat.SetColor("_BaseColor", new Color(1, 1, 1, 0.35f));
             vapourMat.SetFloat("_Surface", 1);
             vapourMat.SetFloat("_Blend", 0);
-            vapourMat.SetFloat("_SrcBlend", 5);
-            vapourMat.SetFloat("_DstBlend", 10);
+            vapourMat.SetFloat("_SrcBlend", (float)BlendMode.SrcAlpha);
+            vapourMat.SetFloat("_DstBlend", (float)BlendMode.OneMinusSrcAlpha);
             vapourMat.SetFloat("_ZWrite", 0);
             vapourMat.EnableKeyword("_SURFACE_TYPE_TRANSPARENT");
             vapourMat.SetOverrideTag("RenderType", "Transparent");

@@ -21,7 +21,7 @@ namespace Cottage
             // night. The other counters are taken as stored.
             var p = new CampaignProgress
             {
-                Night = Mathf.Clamp(PlayerPrefs.GetInt(Key + "Night", 1), 1, 7),
+                Night = Mathf.Clamp(PlayerPrefs.GetInt(Key + "Night", 1), 1, Campaign.Nights),
                 TomasFroze = PlayerPrefs.GetInt(Key + "TomasFroze", 0) == 1,
                 TomasHelped = PlayerPrefs.GetInt(Key + "TomasHelped", 0) == 1,
                 HumansFrozen = PlayerPrefs.GetInt(Key + "HumansFrozen", 0),

@@ -331,7 +331,7 @@ namespace Cottage
         }
 
         /// <summary>Whether this is the campaign's last night.</summary>
-        bool LastNight => !Sandbox && Night.State.Config.Night >= 7;
+        bool LastNight => !Sandbox && Night.State.Config.Night >= Campaign.Nights;
 
         /// <summary>When the end screen came up; presses right after it are still from the night.</summary>
         float endShownAt = -1f;
@@ -651,7 +651,7 @@ namespace Cottage
             {
                 Progress.Record(Night.State.Config.Night, Night.State.Report);
                 // Capped at 7, the night LastNight treats as the campaign's end.
-                Progress.Night = Mathf.Min(7, Night.State.Config.Night + 1);
+                Progress.Night = Mathf.Min(Campaign.Nights, Night.State.Config.Night + 1);
                 Progress.ChoppedLogs = MorningChopped;
                 CampaignSave.Save(Progress);
             }

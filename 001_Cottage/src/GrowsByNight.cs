@@ -1,3 +1,4 @@
+using Cottage.Core.Scenarios;
 using UnityEngine;
 
 namespace Cottage
@@ -34,7 +35,7 @@ namespace Cottage
             // size.
             int night = 1;
             GameFlow flow = GameFlow.Instance;
-            if (flow != null && flow.Progress != null) night = Mathf.Clamp(flow.Progress.Night, 1, 7);
+            if (flow != null && flow.Progress != null) night = Mathf.Clamp(flow.Progress.Night, 1, Campaign.Nights);
             if (night == shown) return;
             shown = night;
 

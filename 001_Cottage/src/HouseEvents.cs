@@ -240,7 +240,7 @@ namespace Cottage
                     {
                         // π/2.6 is half a swing, so there is one creak per half swing, alternating
                         // by the sign of the sine.
-                        nextSound = now + 1.208305f;
+                        nextSound = now + Mathf.PI / 2.6f;
                         Sfx.PlayAt(Mathf.Sin(chairPhase) > 0f ? "creak1" : "creak2", Chair.position, 0.5f, 0.75f, 20f, 1800f);
                     }
                     if (t > 80f)
@@ -343,9 +343,9 @@ namespace Cottage
                 float click = r.NextDouble() < 0.002 ? (float)r.NextDouble() * 1.6f - 0.8f : 0f;
                 // A tone near 900 Hz, wandering ±260 Hz over a 3 s cycle. Swell and wobble share
                 // the clip's 3 s length, so they line up at the loop point.
-                float dist = Mathf.Sin(6.2831855f * (900f + 260f * Mathf.Sin(6.2831855f * t / 3f)) * t) * 0.06f;
+                float dist = Mathf.Sin(2f * Mathf.PI * (900f + 260f * Mathf.Sin(2f * Mathf.PI * t / 3f)) * t) * 0.06f;
                 float hum = Mathf.Sin(2f * Mathf.PI * 50f * t) * 0.05f;          // mains behind the line
-                float breathe = 0.7f + 0.3f * Mathf.Sin(6.2831855f * t / 3f);
+                float breathe = 0.7f + 0.3f * Mathf.Sin(2f * Mathf.PI * t / 3f);
                 // Worst case (0.5 + 0.8 + 0.06 + 0.05) × 0.6 ≈ 0.85, so the samples stay under 1.
                 d[i] = (state * 0.5f * breathe + click + dist + hum) * 0.6f;
             }

@@ -152,7 +152,7 @@ namespace Cottage
             // Targets closer than 0.3 m count as visible without casting a ray.
             if (d < 0.3f) return false;
             // All layers except "Ignore Raycast", triggers ignored.
-            if (!Physics.Raycast(eye, delta / d, out var hit, d - 0.2f, ~4, QueryTriggerInteraction.Ignore))
+            if (!Physics.Raycast(eye, delta / d, out var hit, d - 0.2f, Physics.DefaultRaycastLayers, QueryTriggerInteraction.Ignore))
                 return false;
             // A hit on the interactable itself or on one of its children does not block.
             return hit.collider.GetComponentInParent<Interactable>() != it

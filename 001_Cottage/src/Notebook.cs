@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Cottage.Core.Scenarios;
 using UnityEngine;
 
 namespace Cottage
@@ -234,10 +235,10 @@ namespace Cottage
             var tips = new List<string>();
             if (nightRunner != null && nightRunner.State != null)
             {
-                if (nightRunner.State.Knows("vasek_dog_brok")) tips.Add("Brok.");
-                if (nightRunner.State.Knows("roof_fixed_by_gamekeeper")) tips.Add("Rudolf – Vašek's roof, summer.");
-                if (nightRunner.State.Knows("tourist_on_ridge")) tips.Add("Someone from Prague on the ridge?");
-                if (nightRunner.State.Knows("new_year_slivovice")) tips.Add("New Year: slivovice. Vašek's head.");
+                if (nightRunner.State.Knows(NightTwo.KnowsDogName)) tips.Add("Brok.");
+                if (nightRunner.State.Knows(NightTwo.KnowsRoof)) tips.Add("Rudolf – Vašek's roof, summer.");
+                if (nightRunner.State.Knows(NightTwo.KnowsTourist)) tips.Add("Someone from Prague on the ridge?");
+                if (nightRunner.State.Knows(Campaign.KnowsDrink)) tips.Add("New Year: slivovice. Vašek's head.");
             }
             if (tips.Count > 0)
                 list.Add(new Page { Title = "Vašek", Lines = tips.ToArray() });

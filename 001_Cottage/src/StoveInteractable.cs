@@ -22,7 +22,7 @@ namespace Cottage
                 // The burning log counts toward capacity, so three pending logs make the stove
                 // full.
                 int pendingFuel = Heat.LogsInStove + (Heat.Burning ? 1 : 0);
-                bool full = pendingFuel >= 3;
+                bool full = pendingFuel >= Cottage.Core.HeatModel.StoveCapacity;
                 // These checks give the same result as Use, so the prompt matches what pressing
                 // does.
                 if (!Heat.Burning && !Heat.HasEmbers && Heat.LogsInStove > 0)
@@ -46,7 +46,7 @@ namespace Cottage
         {
             var s = Night.State;
             int pendingFuel = Heat.LogsInStove + (Heat.Burning ? 1 : 0);
-            bool full = pendingFuel >= 3;
+            bool full = pendingFuel >= Cottage.Core.HeatModel.StoveCapacity;
 
             // Plná kamna nebo žádné dřevo, a hoří – hřej se.
             if (full || Supplies.Logs <= 0)

@@ -110,7 +110,7 @@ namespace Cottage
                     leavePath = aud.LeavePath();
                     leaveT = 0f;
                     leaveDelay = last.Outcome == Cottage.Core.Outcome.BroughtWood ? 2.6f : 0.4f;
-                    leaveSeconds = 11f;
+                    leaveSeconds = AudioDirector.LeaveSeconds;
                 }
                 else active.gameObject.SetActive(false);
                 active = null;
