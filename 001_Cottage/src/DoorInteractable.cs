@@ -304,8 +304,7 @@ namespace Cottage
                             transform.position, 0.5f, Random.Range(0.7f, 0.9f), 12f, 0f);
                 }
                 // Čím déle závoru nikdo nedrží, tím víc se dveře pootevřou.
-                float tightCrack = CrackAngle * LiftSeconds * (enc.UnheldPushSeconds / Mathf.Max(0.1f, enc.BarGraceSeconds));
-                ourAngle = tightCrack;
+                ourAngle = CrackAngle * LiftSeconds * (enc.UnheldPushSeconds / Mathf.Max(0.1f, enc.BarGraceSeconds));
                 doorJitter = held ? 0.6f : 1.8f;
             }
             else

@@ -614,11 +614,10 @@ namespace Cottage
                 // picks the ending and resets the save, so the next launch starts a new campaign.
                 if (ending == Ending.None)
                 {
-                    var set = Progress;
-                    set.Record(night, r);
+                    Progress.Record(night, r);
                     var chalk = Object.FindFirstObjectByType<ChalkMark>();
                     // A missing chalk mark counts the same as one that has not faded.
-                    ending = Campaign.EndingFor(set, r, chalk == null || !chalk.Faded);
+                    ending = Campaign.EndingFor(Progress, r, chalk == null || !chalk.Faded);
                     GameJournal.Note($"Konec: {ending}");
                     CampaignSave.Reset();
                 }

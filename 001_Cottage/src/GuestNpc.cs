@@ -87,7 +87,7 @@ namespace Cottage
             if (Presence == null || House == null) return;
             Visitor = v; line = 0; talkedOut = false; Arrived = false;
             // Pick may return null. The guest then walks with no body.
-            var look = Presence.Pick(v.LookId, out var wear);
+            var look = Presence.Pick(v.LookId, out _);
             vasekLook = look != null && look.name == "Figure_Vasek";
             // Only one guest body exists at a time, so a new arrival replaces the old one.
             if (body != null) Destroy(body.gameObject);
@@ -186,7 +186,7 @@ namespace Cottage
                     Arrived = true;
                     talk.enabled = true;
                     // Natočí se dozadu vůči domu.
-                    Vector3 faceWorld = wrongWalk ? House.TransformDirection(Vector3.back) : House.TransformDirection(Vector3.back);
+                    Vector3 faceWorld = House.TransformDirection(Vector3.back);
                     transform.rotation = Quaternion.LookRotation(faceWorld);
                     // Vstoupil ⇒ tělo se vymění za postavu uvnitř a košile dostane barvu podle hosta.
                     if (!wrongWalk)

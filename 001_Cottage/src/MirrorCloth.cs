@@ -36,8 +36,7 @@ namespace Cottage
         {
             // Behind is enabled only while the mirror is uncovered.
             if (Behind != null) Behind.enabled = !Covered;
-            var bc = box;
-            if (bc == null) return;
+            if (box == null) return;
             if (Covered)
             {
                 // Box size is in local units, so it is multiplied by the transform scale. The
@@ -45,13 +44,13 @@ namespace Cottage
                 // (1, 1.4, 0.02) this gives size (1, 1, 6), which is 0.12 deep in the world. If
                 // two axes tie for thinnest, both get 6.
                 float t = Mathf.Min(hungScale.x, Mathf.Min(hungScale.y, hungScale.z));
-                bc.size = new Vector3(hungScale.x == t ? 6f : 1f, hungScale.y == t ? 6f : 1f, hungScale.z == t ? 6f : 1f);
+                box.size = new Vector3(hungScale.x == t ? 6f : 1f, hungScale.y == t ? 6f : 1f, hungScale.z == t ? 6f : 1f);
             }
             else
             {
                 // On the floor the default FloorScale y is 0.04, so a y size of 5 makes the
                 // collider 0.2 tall.
-                bc.size = new Vector3(1f, 5f, 1f);
+                box.size = new Vector3(1f, 5f, 1f);
             }
         }
 

@@ -231,14 +231,13 @@ namespace Cottage
             });
 
             // ── what the house has come to know about its people (relationship memory) ────
-            var nightRunner = NightRunner.Instance;
             var tips = new List<string>();
-            if (nightRunner != null && nightRunner.State != null)
+            if (run != null && run.State != null)
             {
-                if (nightRunner.State.Knows(NightTwo.KnowsDogName)) tips.Add("Brok.");
-                if (nightRunner.State.Knows(NightTwo.KnowsRoof)) tips.Add("Rudolf – Vašek's roof, summer.");
-                if (nightRunner.State.Knows(NightTwo.KnowsTourist)) tips.Add("Someone from Prague on the ridge?");
-                if (nightRunner.State.Knows(Campaign.KnowsDrink)) tips.Add("New Year: slivovice. Vašek's head.");
+                if (run.State.Knows(NightTwo.KnowsDogName)) tips.Add("Brok.");
+                if (run.State.Knows(NightTwo.KnowsRoof)) tips.Add("Rudolf – Vašek's roof, summer.");
+                if (run.State.Knows(NightTwo.KnowsTourist)) tips.Add("Someone from Prague on the ridge?");
+                if (run.State.Knows(Campaign.KnowsDrink)) tips.Add("New Year: slivovice. Vašek's head.");
             }
             if (tips.Count > 0)
                 list.Add(new Page { Title = "Vašek", Lines = tips.ToArray() });
