@@ -354,11 +354,11 @@ namespace Cottage
         private float ComputeTension(NightState s)
         {
             // Night 1 gives 0 and night 7 gives 1; later nights stay at 1.
-            float clock  = Mathf.Clamp01((s.Config.Night - 1) / 6f);   // night 7 is the worst of it
+            float campaign = Mathf.Clamp01((s.Config.Night - 1) / 6f);   // night 7 is the worst of it
             // The terms can add up to 1.15, so the clamp matters. Example: night 4, clock halfway,
             // strain 0.2 and no fear give 0.1 + 0.2 + 0.07 + 0.075 = 0.445, enough for tier 1 but
             // not tier 2.
-            float t = 0.1f + 0.4f * s.Clock.Progress + 0.35f * s.Sanity.Strain + 0.15f * clock + 0.15f * BodyEffects.Fear;
+            float t = 0.1f + 0.4f * s.Clock.Progress + 0.35f * s.Sanity.Strain + 0.15f * campaign + 0.15f * BodyEffects.Fear;
             return Mathf.Clamp01(t);
         }
 

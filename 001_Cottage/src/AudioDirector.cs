@@ -250,8 +250,8 @@ namespace Cottage
         // CZ: Příchod závisí na stopách návštěvníka: od lesa, od cesty, nebo přes pole.
         public List<Vector3> ApproachPath(VisitorDef v)
         {
-            // Non-humans always count as on the track.
-            bool onTheTrack = !v.IsHuman || v.Tracks == Tracks.EndInField || v.Tracks == Tracks.Barefoot;
+            // Non-humans always come across the field.
+            bool acrossField = !v.IsHuman || v.Tracks == Tracks.EndInField || v.Tracks == Tracks.Barefoot;
             // Tracks.FromForest is tested first. Without a ForestPoint it falls through: a human
             // comes from the road and a non-human across the field.
             if (v.Tracks == Tracks.FromForest && ForestPoint != null) // starts a quarter of the way out toward the forest
@@ -261,7 +261,7 @@ namespace Cottage
                 var stand = Vector3.Lerp(YardPoint.position, new Vector3(ForestPoint.position.x, YardPoint.position.y, ForestPoint.position.z), 0.25f);
                 return new List<Vector3> { stand, YardPoint.position, DoorOutside.position };
             }
-            if (!onTheTrack) return new List<Vector3> { RoadPoint.position, YardPoint.position, DoorOutside.position };
+            if (!acrossField) return new List<Vector3> { RoadPoint.position, YardPoint.position, DoorOutside.position };
             return new List<Vector3> { FieldPoint.position, YardPoint.position, DoorOutside.position };
         }
         public List<Vector3> LeavePath() => new List<Vector3> { DoorOutside.position, YardPoint.position, RoadPoint.position };

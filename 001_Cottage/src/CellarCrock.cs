@@ -90,8 +90,8 @@ namespace Cottage
             var s = n.State;
             var wp = Window != null ? Window.position : transform.position + Vector3.up;
             // The hiss in the wall plays only if a HouseSpirit exists and has been fed.
-            var os = Object.FindFirstObjectByType<HouseSpirit>();
-            if (os != null && os.Fed)
+            var spirit = Object.FindFirstObjectByType<HouseSpirit>();
+            if (spirit != null && spirit.Fed)
             {
                 Sfx.PlayAt("scratch_wall", transform.position + Vector3.up * 0.5f, 0.35f, 1.6f, 8f);
                 Subtitles.Directional("A hiss inside the wall", transform.position);

@@ -39,11 +39,11 @@ namespace Cottage
                     return Chopped >= MaxPerMorning
                         ? Loc.T("Enough for tonight. Your hands are numb.")
                         : Loc.F("Split a log for tonight ({0}/{1})", Chopped, MaxPerMorning);
-                var out_ = NightOutside.Instance;
-                if (!AtNight || out_ == null) return null;
+                var outside = NightOutside.Instance;
+                if (!AtNight || outside == null) return null;
                 if (HeldThing.Current != null || WoodStoreInteractable.Carrying >= 3)
                     return Loc.T("Your arms are full");
-                return out_.ChopsLeft <= 0
+                return outside.ChopsLeft <= 0
                     ? Loc.T("The rest is frozen into one block. No more tonight.")
                     : Loc.F("Split a log – it will be heard ({0} in your arms)", WoodStoreInteractable.Carrying);
             }

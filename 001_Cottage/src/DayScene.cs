@@ -217,7 +217,7 @@ namespace Cottage
             foreach (var t in Object.FindObjectsByType<Transform>(FindObjectsSortMode.None))
                 if (t.name == "Spruce") trees.Add(t);
             path = new Vector3[16];
-            Vector3 doorW = House != null ? House.TransformPoint(LookAt) : LookAt;
+            Vector3 lookW = House != null ? House.TransformPoint(LookAt) : LookAt;
             for (int i = 0; i < path.Length; i++)
             {
                 // Spreads the 16 samples over the 4 drift points. Example: i = 5 gives f = 1.0,
@@ -238,7 +238,7 @@ namespace Cottage
                         float clear = 2.8f * Mathf.Max(0.5f, t.lossyScale.x);
                         if (d.magnitude < clear)
                         {
-                            Vector3 along = doorW - p; along.y = 0;     // push toward the house look point
+                            Vector3 along = lookW - p; along.y = 0;     // push toward the house look point
                             // The step is the overlap plus 0.2 m, but it is taken toward the look
                             // point rather than away from the tree, so one step need not clear it.
                             p += along.normalized * (clear - d.magnitude + 0.2f);

@@ -142,11 +142,11 @@ namespace Cottage
                 {
                     float v = (y + 0.5f) / H;
                     // Rows brighten from 55% at v = 0 to 100% at v = 1.
-                    float rows = lustre * (0.55f + 0.45f * v);
+                    float shade = lustre * (0.55f + 0.45f * v);
                     // A warm lamp colour: green is 74% and blue 48% of red.
                     px[y * W + x] = new Color32(
-                        (byte)(255 * Mathf.Clamp01(rows)), (byte)(255 * Mathf.Clamp01(rows * 0.74f)),
-                        (byte)(255 * Mathf.Clamp01(rows * 0.48f)), 255);
+                        (byte)(255 * Mathf.Clamp01(shade)), (byte)(255 * Mathf.Clamp01(shade * 0.74f)),
+                        (byte)(255 * Mathf.Clamp01(shade * 0.48f)), 255);
                 }
             }
             tex.SetPixels32(px);

@@ -169,16 +169,15 @@ namespace Cottage
             var s = Night.State;
 
             // Dostupné otázky, které tahle návštěva zná, podle Id.
-            var byText = new Dictionary<string, Question>();
-            // Despite its name, the map is keyed by question Id, since the matcher matches against
-            // Ids. Questions this visitor has no text for are left out.
+            var byId = new Dictionary<string, Question>();
+            // The matcher matches against Ids. Questions this visitor has no text for are left out.
             foreach (var q in s.AvailableQuestions())
             {
                 var t = q.TextFor(enc.Visitor);
-                if (t != null) byText[q.Id] = q;
+                if (t != null) byId[q.Id] = q;
             }
 
-            var m = SpeechMatcher.Match(text, byText.Keys);
+            var m = SpeechMatcher.Match(text, byId.Keys);
             GameJournal.Note($"U dveří řekl vlastními slovy: „{text}“ → {m.Kind} {m.QuestionId}");
 
             var echo = Loc.T("You say:") + " „" + text + "“  —  ";
@@ -193,7 +192,7 @@ namespace Cottage
                         Subtitles.ShowRaw(echo + Loc.T("You asked that already. Nothing new comes back."), 5f);
                         return SpeechKind.Nothing;
                     }
-                    Ask(byText[m.QuestionId], text);
+                    Ask(byId[m.QuestionId], text);
                     return SpeechKind.Question;
                 }
                 case SpeechKind.Refuse:
@@ -314,11 +313,9 @@ namespace Cottage
                 // Otevřené dveře se samy zabouchnou, když si jich návštěva nevšimla, nebo po 20 s.
                 if (heldOpen && !PlayerOut)
                 {
-                    // Despite the name, this fires only while the visitor is in the Approaching
-                    // phase.
-                    bool graceOver = enc != null && enc.Phase == EncounterPhase.Approaching;
+                    bool visitorApproaching = enc != null && enc.Phase == EncounterPhase.Approaching;
                     // The 20 s run from heldOpenSince, which every way of opening resets.
-                    if (graceOver || Time.time - heldOpenSince > 20f) Shut(true);
+                    if (visitorApproaching || Time.time - heldOpenSince > 20f) Shut(true);
                 }
                 // With a visitor you can talk to, holding works even on an open door. Without one,
                 // it only works on a shut door.
@@ -578,12 +575,12 @@ namespace Cottage
                         alignment = TextAnchor.MiddleLeft };
                     // Tmavá barva inkoustu na papírovém podkladu i v okamžiku, kdy má pole focus.
                     const int n = 3;
-                    var normals = new GUIStyleState[n];
-                    normals[0] = sayField.normal; normals[1] = sayField.focused; normals[2] = sayField.hover;
+                    var states = new GUIStyleState[n];
+                    states[0] = sayField.normal; states[1] = sayField.focused; states[2] = sayField.hover;
                     var ink = new Color(0.16f, 0.12f, 0.10f);
                     // GUIStyleState is a reference type, so setting it through the array changes
                     // the style itself.
-                    foreach (var s in normals) { s.textColor = ink; s.background = card; }
+                    foreach (var s in states) { s.textColor = ink; s.background = card; }
                 }
                 var b = new Rect(r.x, r.y - 96f, w, 86f);
                 PaperArt.DrawPage(b);

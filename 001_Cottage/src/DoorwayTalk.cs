@@ -37,8 +37,8 @@ namespace Cottage
             var move = Controls.Move;
             // A squared magnitude of 0.2 needs a stick deflection of about 0.45.
             if (move.sqrMagnitude < 0.2f) return;
-            var cam = other.transform;
-            var heading = cam.forward * move.y + cam.right * move.x;
+            var player = other.transform;
+            var heading = player.forward * move.y + player.right * move.x;
             var outward = -transform.forward;
             // A dot product of 0.6 or more means heading within about 53° of straight out through
             // the door.

@@ -136,28 +136,28 @@ namespace Cottage
             }
             // The sample point is 1.3 units below the camera, converted into the house's local
             // space, so the room lookup follows the house if it is moved or rotated.
-            string now = GameJournal.RoomAt(House.InverseTransformPoint(cam.transform.position - Vector3.up * 1.3f));
+            string here = GameJournal.RoomAt(House.InverseTransformPoint(cam.transform.position - Vector3.up * 1.3f));
             // Changing rooms restarts the dwell timer, so leaving a room before SecondsPerRoom and
             // coming back starts from zero again.
-            if (now != room)
+            if (here != room)
             {
-                room = now;
+                room = here;
                 inRoom = 0f;
             }
             // Only names listed in Rooms count, and a room already in Smoked never accumulates
             // time again.
-            if (System.Array.IndexOf(Rooms, now) >= 0 && !Smoked.Contains(now))
+            if (System.Array.IndexOf(Rooms, here) >= 0 && !Smoked.Contains(here))
             {
                 inRoom += Time.deltaTime;
                 if (inRoom >= SecondsPerRoom)
                 {
-                    Smoked.Add(now);
+                    Smoked.Add(here);
                     if (smoke != null)
                     {
                         smoke.Emit(25);
                     }
                     Sfx.PlayAt("salt_pour", cam.transform.position, 0.3f, 0.5f, 6f);
-                    GameJournal.Note("Vykouřeno: " + now);
+                    GameJournal.Note("Vykouřeno: " + here);
                     // Smoked is a set, so this is reached only once all six distinct rooms are
                     // done.
                     if (Smoked.Count == Rooms.Length)

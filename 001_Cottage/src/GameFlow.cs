@@ -569,21 +569,21 @@ namespace Cottage
             // translated line after its first colon.
             if (line.StartsWith("VAŠEK: ")) { who = "Vašek"; text = Loc.T(line).Substring(Loc.T(line).IndexOf(':') + 1).Trim(); }
             var big = new GUIStyle(titleSt) { fontSize = Mathf.RoundToInt(44 * scale), alignment = TextAnchor.LowerCenter };
-            var title = new GUIStyle(textSt) { fontSize = Mathf.RoundToInt(27 * scale), alignment = TextAnchor.UpperCenter, fontStyle = who == null ? FontStyle.Italic : FontStyle.Normal };
-            float hintY = h - band * 2.1f + 14 * scale;
+            var lineSt = new GUIStyle(textSt) { fontSize = Mathf.RoundToInt(27 * scale), alignment = TextAnchor.UpperCenter, fontStyle = who == null ? FontStyle.Italic : FontStyle.Normal };
+            float textY = h - band * 2.1f + 14 * scale;
             // Every line fades in and out rather than cutting.
-            float fade = 1f;
+            float alpha = 1f;
             if (introStarts != null)
             {
                 int i = Mathf.Clamp(introLine, 0, Intro.Length - 1);
                 float open = introStarts[i], close = introStarts[i + 1];
                 // A 0.35 s ramp at each end. A 4.6 s line is fully visible from 0.35 s to 4.25 s
                 // after it opens.
-                fade = Mathf.Clamp01(Mathf.Min((introTime - open) / 0.35f, (close - introTime) / 0.35f));
+                alpha = Mathf.Clamp01(Mathf.Min((introTime - open) / 0.35f, (close - introTime) / 0.35f));
             }
-            GUI.color = new Color(1, 1, 1, fade);
-            if (who != null) GUI.Label(new Rect(0, hintY, w, 52 * scale), who, big);
-            GUI.Label(new Rect(w / 2 - 520 * scale, hintY + 58 * scale, 1040 * scale, band * 1.3f), text, title);
+            GUI.color = new Color(1, 1, 1, alpha);
+            if (who != null) GUI.Label(new Rect(0, textY, w, 52 * scale), who, big);
+            GUI.Label(new Rect(w / 2 - 520 * scale, textY + 58 * scale, 1040 * scale, band * 1.3f), text, lineSt);
             GUI.color = new Color(1, 1, 1, 0.45f);
             hintSt.fontSize = Mathf.RoundToInt(15 * scale);
             GUI.Label(new Rect(0, h - 34 * scale, w, 26 * scale), Controls.UsingGamepad ? Loc.T("B – skip") : Loc.T("Esc – skip"), hintSt);

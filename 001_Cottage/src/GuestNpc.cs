@@ -225,10 +225,10 @@ namespace Cottage
             }
             else if (body != null)
             {
-                float b = Time.time;
+                float t = Time.time;
                 // The idle sway has a yaw of ±8° (period about 15.7 s) and a roll of ±1.2° (period
                 // about 7 s).
-                body.localRotation = Quaternion.Euler(0, Mathf.Sin(b * 0.4f) * 8f, Mathf.Sin(b * 0.9f) * 1.2f);
+                body.localRotation = Quaternion.Euler(0, Mathf.Sin(t * 0.4f) * 8f, Mathf.Sin(t * 0.9f) * 1.2f);
             }
         }
     }

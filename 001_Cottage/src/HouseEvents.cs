@@ -52,19 +52,19 @@ namespace Cottage
 
         void Update()
         {
-            var R = NightRunner.Instance;
-            if (!R || !R.Running || R.State == null || R.State.Over)
+            var runner = NightRunner.Instance;
+            if (!runner || !runner.Running || runner.State == null || runner.State.Over)
             {
                 // Silent end: the static source and the chair pose are still cleaned up, but no
                 // counters, sanity change or Tempo demand follow.
                 if (Active != Kind.None) End(handled: false, silent: true);
                 return;
             }
-            var s = R.State;
+            var s = runner.State;
             float now = Time.time;
             if (nextEvent < 0f) nextEvent = now + FirstAfter;
 
-            if (Active != Kind.None) { Run(s, R.Player, now); return; }
+            if (Active != Kind.None) { Run(s, runner.Player, now); return; }
 
             if (now < nextEvent) return;
             // While the player sleeps or Tempo refuses, retry in 8–14 s rather than waiting a
@@ -77,14 +77,14 @@ namespace Cottage
             // No new events in the last tenth of the night. Check again a minute later.
             if (s.Clock.Progress > 0.9f) { nextEvent = now + 60f; return; }
 
-            var k = Pick(s, R.Player);
+            var k = Pick(s, runner.Player);
             if (k == Kind.None) { nextEvent = now + 20f; return; }
             Tempo.Demand();
             // Measured from the start, so the event's own run time counts toward the gap. Example:
             // a 100 s roll at progress 0.8 gives 100 × Lerp(1.15, 0.85, 0.8) = 100 × 0.91 = 91 s.
             nextEvent = now + Random.Range(Every.x, Every.y)
                             * Mathf.Lerp(1.15f, 0.85f, s.Clock.Progress);
-            Begin(k, R.Player);
+            Begin(k, runner.Player);
         }
 
         /// <summary>
@@ -117,10 +117,10 @@ namespace Cottage
         /// <summary>Debug hook — fire a kind right now.</summary>
         public bool Force(Kind k)
         {
-            var R = NightRunner.Instance;
+            var runner = NightRunner.Instance;
             // Skips the schedule, Tempo and Pick's conditions, and leaves nextEvent as it is.
-            if (Active != Kind.None || k == Kind.None || R == null || R.State == null) return false;
-            Begin(k, R.Player);
+            if (Active != Kind.None || k == Kind.None || runner == null || runner.State == null) return false;
+            Begin(k, runner.Player);
             return true;
         }
 

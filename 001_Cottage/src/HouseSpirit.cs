@@ -70,13 +70,13 @@ namespace Cottage
 
         void Update()
         {
-            var R = NightRunner.Instance;
-            if (R == null || R.State == null) return;
+            var runner = NightRunner.Instance;
+            if (runner == null || runner.State == null) return;
             // Subscribes whenever the runner's state object changes, and lets go of the one before.
             // This happens before the Running check, so visits are heard even while paused.
-            if (hooked != R.State) { if (hooked != null) hooked.VisitStarted -= OnVisit; hooked = R.State; hooked.VisitStarted += OnVisit; }
-            var s = R.State;
-            if (!R.Running || s.Over || !s.Config.HouseSpirit) return;
+            if (hooked != runner.State) { if (hooked != null) hooked.VisitStarted -= OnVisit; hooked = runner.State; hooked.VisitStarted += OnVisit; }
+            var s = runner.State;
+            if (!runner.Running || s.Over || !s.Config.HouseSpirit) return;
 
             float now = Time.time;
             // Scratching happens fed or unfed: first after 60–120 s, then every 90–170 s, half the

@@ -31,10 +31,10 @@ namespace Cottage
                 // No night, no runner state or no GameFlow gives strength 0, which makes
                 // LateUpdate hide every outline.
                 if (n == null || n.State == null || g == null || g.State != FlowState.Night) return 0f;
-                int idx = n.State.Config.Night;
+                int night = n.State.Config.Night;
                 // Nights are 1-based: night 2 gives ByNight[1] = 0.6, while night 0 or any night
                 // past 3 gives 0.
-                return idx >= 1 && idx <= ByNight.Length ? ByNight[idx - 1] : 0f;
+                return night >= 1 && night <= ByNight.Length ? ByNight[night - 1] : 0f;
             }
         }
         /// <summary>Share of the strength for near things that are not focused;

@@ -142,17 +142,17 @@ namespace Cottage
             var areas = RoomBoxes;
             for (int i = 0; i < areas.GetLength(0); i++)
             {
-                // Here y0 and y1 hold the box's z range; the heights are columns 4 and 5.
-                float x0 = areas[i, 0], y0 = areas[i, 1], x1 = areas[i, 2], y1 = areas[i, 3];
+                // The heights are columns 4 and 5.
+                float x0 = areas[i, 0], z0 = areas[i, 1], x1 = areas[i, 2], z1 = areas[i, 3];
                 var p = new GameObject("Probe_" + i).transform;
                 p.SetParent(root, false);
                 // Example: the first box gives the local centre (3.275, 1.3, 2.175).
-                p.localPosition = new Vector3((x0 + x1) / 2f, (areas[i, 4] + areas[i, 5]) / 2f, (y0 + y1) / 2f);
+                p.localPosition = new Vector3((x0 + x1) / 2f, (areas[i, 4] + areas[i, 5]) / 2f, (z0 + z1) / 2f);
                 var rp = p.gameObject.AddComponent<ReflectionProbe>();
                 rp.mode = UnityEngine.Rendering.ReflectionProbeMode.Custom;
                 rp.customBakedTexture = cube;
                 rp.boxProjection = true;
-                rp.size = WorldBox(house, x0, areas[i, 4], y0, x1, areas[i, 5], y1);
+                rp.size = WorldBox(house, x0, areas[i, 4], z0, x1, areas[i, 5], z1);
                 rp.blendDistance = 0.5f;
                 rp.importance = 1;
                 rp.intensity = 1f;

@@ -126,12 +126,12 @@ namespace Cottage
             if (nextAny < 0f) nextAny = Time.time + 45f;
 
             bool open = ns.Heat.OpenWindows > 0;
-            var forced = GustManager.Instance;
-            var loose = forced != null ? forced.LooseTarget : null;
+            var gustManager = GustManager.Instance;
+            var loose = gustManager != null ? gustManager.LooseTarget : null;
 
             bool hasMirror = false;
             foreach (var m in mirrors) if (m != null && !m.Covered) { hasMirror = true; break; }
-            bool paused = ns.Clock.Halted;
+            bool clockHalted = ns.Clock.Halted;
             bool wrinkled = bed != null && bed.Rumpled;
             bool faded = chalk != null && chalk.Faded;
 
@@ -139,7 +139,7 @@ namespace Cottage
             // or drop with their conditions. Skipping this would leave stale start times.
             if (ns.Current != null || BedInteractable.Asleep || DoorInteractable.AtDoor || Notebook.Instance != null && Notebook.Instance.IsOpen || Time.time < nextAny)
             {
-                Held("open", open); Held("mirror", hasMirror); Held("clock", paused);
+                Held("open", open); Held("mirror", hasMirror); Held("clock", clockHalted);
                 Held("bed", wrinkled); Held("chalk", faded);
                 Held("lamp full", ns.Light.LampLit && !ns.Light.Dimmed);
                 return;
@@ -154,7 +154,7 @@ namespace Cottage
                 lastLoose = loose; Say("loose", "Something's rattling. A latch?"); return;
             }
             if (loose == null) lastLoose = null;
-            if (Stage("clock", paused, 20f, 45f, "It's too quiet.", "The clock. I can't hear the clock.")) return;
+            if (Stage("clock", clockHalted, 20f, 45f, "It's too quiet.", "The clock. I can't hear the clock.")) return;
             if (Stage("mirror", hasMirror, 25f, 50f, "Something isn't right.", "I feel watched. As if from a mirror.")) return;
             if (Stage("bed", wrinkled, 30f, 60f, "Something's different. I don't know what.", "Her bed. Did something creak in her room?")) return;
             if (Stage("chalk", faded, 30f, 60f, "The door feels wrong tonight.", "The chalk over the door – it's fading.")) return;

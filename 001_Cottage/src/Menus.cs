@@ -460,10 +460,10 @@ namespace Cottage
                             // single steps, at the slider's own steps per bar width. For example,
                             // the volume's 20 steps, fill .5 clicked at .8, give round(.3 × 20) = 6
                             // steps up.
-                            int guard = Mathf.RoundToInt((f - it.Fill) * it.Steps);
+                            int steps = Mathf.RoundToInt((f - it.Fill) * it.Steps);
                             // Each step needs a rebuild and a fresh item, because the old Change
                             // closure still holds the value from before the step.
-                            for (int k = 0; k < Math.Abs(guard); k++) { it.Change(Math.Sign(guard)); Build(); it = items[i]; }
+                            for (int k = 0; k < Math.Abs(steps); k++) { it.Change(Math.Sign(steps)); Build(); it = items[i]; }
                             GameSettings.Apply();
                             // Consuming the click keeps the general row-click handler below from
                             // acting on it too, though that handler already skips sliders through

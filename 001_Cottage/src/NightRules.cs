@@ -65,9 +65,9 @@ namespace Cottage
                 Subtitles.ShowRaw(NotebookLine, 9f);
             }
 
-            float fromH = s.Clock.Hour;
+            float hour = s.Clock.Hour;
             // StartLine is said once, on the first frame the clock is inside the rule's hours.
-            if (!Started && Rule.Active(fromH))
+            if (!Started && Rule.Active(hour))
             {
                 Started = true;
                 Subtitles.Show(Rule.StartLine, 6f);
@@ -76,7 +76,7 @@ namespace Cottage
 
             // The end is checked before Tick, so the frame that ends the rule is never ticked. The
             // reward is paid only with zero strikes.
-            if (Started && !Ended && Rule.Over(fromH))
+            if (Started && !Ended && Rule.Over(hour))
             {
                 Ended = true;
                 Breaking = false;
@@ -93,7 +93,7 @@ namespace Cottage
             Breaking = IsBreaking(s, runner.Player);
             // Rule.Tick decides when a strike is due. Strike only applies the shock, sound and
             // lines.
-            if (Rule.Tick(Time.deltaTime, fromH, Breaking))
+            if (Rule.Tick(Time.deltaTime, hour, Breaking))
                 Strike(s, runner.Player);
         }
 

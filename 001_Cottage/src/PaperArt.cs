@@ -42,7 +42,7 @@ namespace Cottage
 
             // Unity's SetPixel counts y from the bottom, so 22% of the height is near the lower
             // edge. On the 512×384 page the centre is about (399, 84) with a radius of about 50.
-            var margin = new Vector2(w * 0.78f, h * 0.22f); // the rough stamp zone, lower-right
+            var stampCentre = new Vector2(w * 0.78f, h * 0.22f); // the rough stamp zone, lower-right
             float stampR = h * 0.13f;
 
             var c0 = new Color(0.87f, 0.81f, 0.66f);
@@ -84,7 +84,7 @@ namespace Cottage
                     // rough stamp ring
                     if (lines)
                     {
-                        float d = Mathf.Abs(Vector2.Distance(new Vector2(x, y), margin) - stampR);
+                        float d = Mathf.Abs(Vector2.Distance(new Vector2(x, y), stampCentre) - stampR);
                         // The ring is 2.2px wide on each side of the circle.
                         if (d < 2.2f) col = Color.Lerp(col, new Color(0.55f, 0.4f, 0.25f), (1f - d / 2.2f) * 0.18f);
                     }

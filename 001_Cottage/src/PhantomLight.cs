@@ -239,8 +239,8 @@ namespace Cottage
                 if (dist < 2.5f || dist > 9f) continue;
 
                 var fwd = eye.forward; fwd.y = 0;
-                float a1 = Vector3.Angle(fwd, toD);
-                if (a1 > 55f) continue;
+                float angle = Vector3.Angle(fwd, toD);
+                if (angle > 55f) continue;
 
                 // Osa průchodu otočená směrem od hráče.
                 var axis = House.TransformDirection(d.z > 0.5f ? Vector3.right : Vector3.forward);
@@ -249,17 +249,17 @@ namespace Cottage
                 // doorway, not through it.
                 if (Vector3.Angle(through, toD) > 60f) continue;
 
-                var feet = eye.position;
-                var head = worldD + Vector3.up * 1.2f;
+                var eyePos = eye.position;
+                var aimPoint = worldD + Vector3.up * 1.2f;
                 // Checks from the eye to 1.2 m above the doorway, stopping 0.3 m short; any hit
                 // except the player's own body rejects it.
-                if (Physics.Raycast(feet, (head - feet).normalized, out var hit,
-                    (head - feet).magnitude - 0.3f, ~0, QueryTriggerInteraction.Ignore)
+                if (Physics.Raycast(eyePos, (aimPoint - eyePos).normalized, out var hit,
+                    (aimPoint - eyePos).magnitude - 0.3f, ~0, QueryTriggerInteraction.Ignore)
                     && hit.collider.GetComponentInParent<FirstPersonController>() == null) continue;
 
                 // Degrees plus twice the metres, lowest wins: 5° at 8 m (21) beats 20° at 3 m
                 // (26).
-                float score = a1 + dist * 2f;
+                float score = angle + dist * 2f;
                 if (score < best)
                 {
                     best = score; found = true;

@@ -268,10 +268,10 @@ namespace Cottage
             int size = Mathf.RoundToInt(GameSettings.CaptionSize * CaptionScale * Mathf.Max(1f, h / 1080f));
             caption.fontSize = size;
             // At the door the right side of the screen is taken, so captions centre in what is left.
-            float scenterX = DoorInteractable.AtDoor ? w - Mathf.Min(470f, w * 0.36f) - 50f : w;
+            float captionAreaWidth = DoorInteractable.AtDoor ? w - Mathf.Min(470f, w * 0.36f) - 50f : w;
             float pad = size * 0.8f, between = size * 0.3f;
             // Capped at about 40 characters' worth and at the area minus the band padding.
-            float width = Mathf.Min(size * 40f, scenterX - 20f - 2 * pad);
+            float width = Mathf.Min(size * 40f, captionAreaWidth - 20f - 2 * pad);
             float by = h - 40f - size;
             // Walking backwards draws the newest line lowest, with older lines stacking upward.
             for (int i = Subtitles.Lines.Count - 1; i >= 0; i--)
@@ -282,10 +282,10 @@ namespace Cottage
                 var color = l.Sound ? new Color(0.8f, 0.87f, 0.96f) : new Color(1f, 0.97f, 0.9f);
                 // At least 1.4 lines high, even for short text.
                 float bh = Mathf.Max(size * 1.4f, caption.CalcHeight(content, width));
-                var r = new Rect(scenterX / 2 - width / 2, by - bh - between, width, bh);
+                var r = new Rect(captionAreaWidth / 2 - width / 2, by - bh - between, width, bh);
                 // A dark band behind every caption, so white type stays readable.
                 float bw = Mathf.Min(width, caption.CalcSize(content).x) + pad * 2;
-                var band = new Rect(scenterX / 2 - bw / 2, r.y - between, bw, bh + between * 2);
+                var band = new Rect(captionAreaWidth / 2 - bw / 2, r.y - between, bw, bh + between * 2);
                 GUI.color = new Color(0.03f, 0.03f, 0.04f, 0.62f);
                 GUI.DrawTexture(band, Texture2D.whiteTexture);
                 GUI.color = new Color(0, 0, 0, 0.25f);

@@ -196,8 +196,8 @@ namespace Cottage
             Vector3 stand = f.parent != null ? f.parent.TransformPoint(standLocal) : standLocal;
             // Over the last 15% of the approach the figure blends onto the door spot. At k = 0.925
             // it is halfway there.
-            float setle = Mathf.InverseLerp(0.85f, 1f, k);
-            here = Vector3.Lerp(here, stand, setle);
+            float settle = Mathf.InverseLerp(0.85f, 1f, k);
+            here = Vector3.Lerp(here, stand, settle);
             // One bob per 0.75 units walked, at most 0.03 high, measured from the door spot's
             // height.
             here.y = stand.y + Mathf.Abs(Mathf.Sin(k * total * Mathf.PI / 0.75f)) * 0.03f;
@@ -207,7 +207,7 @@ namespace Cottage
             Quaternion natural = f.parent != null ? f.parent.rotation : Quaternion.identity;
             // The figure faces its travel until it is nearly settled or the step is under 0.02.
             // Then it eases to the parent's facing.
-            f.rotation = fwd.sqrMagnitude > 0.0004f && setle < 0.95f
+            f.rotation = fwd.sqrMagnitude > 0.0004f && settle < 0.95f
                 ? Quaternion.LookRotation(fwd)
                 : Quaternion.Slerp(f.rotation, natural, Time.deltaTime * 3f);
         }

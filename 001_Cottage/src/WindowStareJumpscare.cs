@@ -333,10 +333,10 @@ namespace Cottage
             Part(PrimitiveType.Capsule, new Vector3(0f, 1.79f, 0.02f), new Vector3(0.09f, 0.08f, 0.09f));
             Part(PrimitiveType.Sphere, new Vector3(0f, 1.95f, 0.05f), new Vector3(0.19f, 0.26f, 0.21f))
                 .transform.localRotation = Quaternion.Euler(14f, 0f, 6f);
-            var la = Part(PrimitiveType.Capsule, new Vector3(-0.25f, 1.12f, 0.02f), new Vector3(0.08f, 0.55f, 0.08f));
-            var lb = Part(PrimitiveType.Capsule, new Vector3(0.25f, 1.12f, 0.02f), new Vector3(0.08f, 0.55f, 0.08f));
-            la.transform.localRotation = Quaternion.Euler(0f, 0f, 3f);
-            lb.transform.localRotation = Quaternion.Euler(0f, 0f, -3f);
+            var leftArm = Part(PrimitiveType.Capsule, new Vector3(-0.25f, 1.12f, 0.02f), new Vector3(0.08f, 0.55f, 0.08f));
+            var rightArm = Part(PrimitiveType.Capsule, new Vector3(0.25f, 1.12f, 0.02f), new Vector3(0.08f, 0.55f, 0.08f));
+            leftArm.transform.localRotation = Quaternion.Euler(0f, 0f, 3f);
+            rightArm.transform.localRotation = Quaternion.Euler(0f, 0f, -3f);
             return root;
         }
     }
