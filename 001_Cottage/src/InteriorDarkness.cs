@@ -18,7 +18,7 @@ namespace Cottage
         public Color OutsideSky = new Color(0.07f, 0.085f, 0.13f);
         public Color OutsideEquator = new Color(0.045f, 0.05f, 0.065f);
         public Color OutsideGround = new Color(0.03f, 0.028f, 0.03f);
-        [Header("Ambient inside, at night (≈ half – Petr tests tomorrow, no black screen)")]
+        [Header("Ambient inside, at night (≈ half, no black screen)")]
         public Color InsideSky = new Color(0.035f, 0.04f, 0.06f);
         public Color InsideEquator = new Color(0.022f, 0.024f, 0.03f);
         public Color InsideGround = new Color(0.012f, 0.011f, 0.012f);

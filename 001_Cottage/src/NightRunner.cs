@@ -77,7 +77,7 @@ namespace Cottage
             };
             State.Dawn += () => Subtitles.Show("The sky is getting lighter.", 6f);
 
-            // Вечерние колокола с часовни.
+            // Večerní zvon z kaple.
             var ad = AudioDirector.Instance;
             if (ad != null && ad.ChapelPoint != null)
                 Subtitles.Directional("The evening bell rings from the chapel", ad.ChapelPoint.position, 6f);
@@ -90,7 +90,7 @@ namespace Cottage
 
         private void OnVisitStarted(DoorEncounter e)
         {
-            // Без AudioDirector подписываем шаги и стук субтитрами.
+            // Bez AudioDirectoru se kroky a klepání podepíšou titulky.
             if (AudioDirector.Instance == null)
             {
                 Subtitles.Sound("The wind dies down. Footsteps in the snow, coming closer", 6f);
@@ -145,7 +145,7 @@ namespace Cottage
             // TimeScale stretches only the night's clock; Unity's deltaTime is left untouched.
             State.Tick(Time.deltaTime * TimeScale, PlayerNearStove);
 
-            // Слабые нервы.
+            // Slabé nervy.
             if (!edgeSaid && State.Sanity.Value < 0.15f)
             {
                 edgeSaid = true;
