@@ -158,8 +158,8 @@ namespace Cottage
             else
             {
                 // Inactive doors are not considered.
-                var door = UnityEngine.Object.FindObjectsByType<LockedDoor>(FindObjectsInactive.Exclude, FindObjectsSortMode.None);
-                if (door.Length > 0) cellar = door[0].transform;
+                var doors = UnityEngine.Object.FindObjectsByType<LockedDoor>(FindObjectsInactive.Exclude, FindObjectsSortMode.None);
+                if (doors.Length > 0) cellar = doors[0].transform;
             }
             // Integer Range excludes its upper bound; the +1 makes the wave length inclusive, 4 to
             // 6 sounds at the defaults.
@@ -396,17 +396,17 @@ namespace Cottage
             // below 0.55, all of them above that.
             int maxTier = relief ? 0 : tension >= 0.55f ? 2 : tension >= 0.3f ? 1 : 0;
             // At the top of a swell the sound is drawn from the highest allowed tier only.
-            int withDrama = 0;
+            int minTier = 0;
             // In relief maxTier is 0, so a pending peak never narrows the list there; it waits for
             // the first pick made outside relief.
-            if (peakNext && maxTier > 0) withDrama = maxTier;
+            if (peakNext && maxTier > 0) minTier = maxTier;
 
-            var made = new List<(Ev e, Vector3 pos, string room, float w)>();
+            var candidates = new List<(Ev e, Vector3 pos, string room, float w)>();
 
             foreach (var e in events)
             {
                 if (e.Tier > maxTier) continue;
-                if (e.Tier < withDrama) continue;
+                if (e.Tier < minTier) continue;
                 if (night < e.MinNight) continue;
                 if (Time.time - e.LastAt < e.Cooldown) continue;
                 if (e.NeedsClip != null && !HasClip(e.NeedsClip)) continue;
@@ -423,25 +423,25 @@ namespace Cottage
                 if (r != null && r == lastRoom) w *= 0.3f;
                 // The 0.01 floor keeps every candidate drawable. At tension 0.6 the tier factors
                 // are 0.6, 0.64 and 0.432, so the quiet sounds still outweigh the threats.
-                made.Add((e, p, r, Mathf.Max(0.01f, e.Weight * w)));
+                candidates.Add((e, p, r, Mathf.Max(0.01f, e.Weight * w)));
             }
 
-            if (made.Count == 0 && withDrama > 0)
+            if (candidates.Count == 0 && minTier > 0)
             {
                 peakNext = false;             // the peak had nowhere to land – try it quiet
-                // peakNext is cleared before the retry, so the second pass runs with withDrama 0
+                // peakNext is cleared before the retry, so the second pass runs with minTier 0
                 // and the recursion never goes more than one level deep.
                 return Choose(s, relief, out pos, out room);
             }
-            if (made.Count == 0) return null;
+            if (candidates.Count == 0) return null;
 
-            float total = 0f; foreach (var m in made) total += m.w;
+            float total = 0f; foreach (var m in candidates) total += m.w;
             float pick = UnityEngine.Random.Range(0f, total);
-            foreach (var m in made)
+            foreach (var m in candidates)
             { pick -= m.w; if (pick <= 0f) { pos = m.pos; room = m.room; return m.e; } }
             // Rounding can leave pick just above zero after the loop; the last candidate takes it
             // then.
-            var last = made[made.Count - 1]; pos = last.pos; room = last.room; return last.e;
+            var last = candidates[candidates.Count - 1]; pos = last.pos; room = last.room; return last.e;
         }
 
         /// Where the sound sits in the world, and the name of the room it is heard in.

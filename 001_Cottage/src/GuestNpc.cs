@@ -176,8 +176,8 @@ namespace Cottage
                     nextStep = Time.time + 0.6f / WalkSpeed;
                     // Steps sound like snow only on the first 1.5 m of the way in and at ground
                     // height; the walk back to the door is indoors all the way.
-                    bool onPaving = wrongWalk || pos.y > 0.05f || t > 1.5f;  // na podlaze dřevo, venku sníh
-                    Sfx.PlayAt(Sfx.Variant(onPaving ? "step_wood_" : "step_snow_", 5), pos, 0.55f, Random.Range(0.9f, 1.05f), 14, 0);
+                    bool onFloor = wrongWalk || pos.y > 0.05f || t > 1.5f;  // na podlaze dřevo, venku sníh
+                    Sfx.PlayAt(Sfx.Variant(onFloor ? "step_wood_" : "step_snow_", 5), pos, 0.55f, Random.Range(0.9f, 1.05f), 14, 0);
                 }
                 // A path with a single point gives total 0, so the guest arrives on the first
                 // frame.
